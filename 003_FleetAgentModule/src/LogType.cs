@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+
+public enum LogType
+{
+	Warning = 4,
+	Success = 3,
+	Info = 2,
+	Error = 1,
+	Normal = 0
+}

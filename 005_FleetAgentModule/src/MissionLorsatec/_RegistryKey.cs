@@ -1,0 +1,14 @@
+using System;
+
+namespace MissionLorsatec
+{
+
+    public class _RegistryKey
+    {
+        public string name;
+        public ValueType lastWrite;
+        public _RegistryKey()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+public enum LogType
+{
+    Normal,
+    Error,
+    Info,
+    Success,
+    Warning
+}

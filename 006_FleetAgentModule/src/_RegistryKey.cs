@@ -1,0 +1,6 @@
+using System;
+public class _RegistryKey
+{
+    public string name;
+    public ValueType lastWrite;
+}

@@ -1,0 +1,8 @@
+public enum LogType
+{
+    Warning = 4,
+    Success = 3,
+    Info = 2,
+    Error = 1,
+    Normal = 0
+}

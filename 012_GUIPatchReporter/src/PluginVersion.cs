@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+public class PluginVersion
+{
+
+    public enum TypeClass
+    {
+        plugin = 2,
+        core = 1,
+        unknown = 0
+    }
+
+    public string file;
+    public _Version version;
+    public string compareName;
+    public string url;
+    public bool needUpdate;
+    public bool alreadyExists;
+    public bool isSkyFile;
+    public long size;
+    public System.ValueType date;
+    public PluginVersion.TypeClass type;
+    public UpdateFile uFile;
+
+    public PluginVersion()
+    {
+        version = new _Version();
+        needUpdate = false;
+        alreadyExists = false;
+        isSkyFile = false;
+        size = 0L;
+        date = null;
+    }
+
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public bool addFile(string file)
+    {
+        version.getFileVersion(file);
+        this.file = file;
+        string fileName = System.IO.Path.GetFileName(file);
+        this.compareName = fileName;
+        this.compareName = Module1.mn(fileName, -4);
+        if (this.version.isNull)
+        {
+            FileInfo lessonPlan = new FileInfo(file);
+            this.size = lessonPlan.Length;
+            DateTime a = lessonPlan.LastWriteTime;
+            this.date = (ValueType)a;
+        }
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public bool addSkyFile(string file)
+    {
+        if (!this.isValidFile(file))
+        {
+            return false;
+        }
+        this.isSkyFile = true;
+        this.url = file;
+        bool flag = this.addFile(file);
+        this.file = "";
+        return flag;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public bool addWeb(string line)
+    {
+        string[] array = line.Split(new char[]
+        { '|' });
+        if (array.Length < 4)
+        {
+            return false;
+        }
+        if (array[0].Equals("core"))
+        {
+            this.type = PluginVersion.TypeClass.core;
+        }
+        else if (array[0].Equals("plugin"))
+        {
+            this.type = PluginVersion.TypeClass.plugin;
+        }
+        else
+        {
+            return false;
+        }
+        this.compareName = array[1];
+        this.version.DecodeString(array[2]);
+        this.url = array[3];
+        this.file = null;
+        bool result = true;
+        return result;
+    }
+
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public bool addXcloudFile(UpdateFile uFile)
+    {
+        if (uFile == null)
+        {
+            return false;
+        }
+        if (uFile.type.Equals("core"))
+        {
+            this.type = PluginVersion.TypeClass.core;
+        }
+        else if (uFile.type.Equals("plugin"))
+        {
+            this.type = PluginVersion.TypeClass.plugin;
+        }
+        else
+        {
+            return false;
+        }
+        this.compareName = Module1.mn(uFile.fileName, -4);
+        this.version = uFile.version;
+        this.uFile = uFile;
+        return true;
+    }
+
+    public string report()
+    {
+        return "Plugin=" + this.compareName + "|" + this.version;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    protected bool isValidFile(string file)
+    {
+        file = file.ToLower();
+        if (file.EndsWith(".exe"))
+        {
+            return true;
+        }
+        if (file.EndsWith(".dll"))
+        {
+            return true;
+        }
+        return file.EndsWith(".exe.config");
+    }
+}

@@ -1,0 +1,5 @@
+internal class _ClientId
+{
+    public string versionName;
+    public int clientId;
+}

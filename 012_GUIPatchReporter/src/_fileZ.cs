@@ -1,0 +1,5 @@
+internal class _fileZ
+{
+    public string filename;
+    public int size;
+}

@@ -1,3 +1,4 @@
+using FleetAgentCommon;
 using System;
 using System.Management;
 using System.Windows.Forms;

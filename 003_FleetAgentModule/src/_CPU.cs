@@ -81,10 +81,10 @@ public class CPULoadData
 		bool flag = array.Length >= 4;
 		if (flag)
 		{
-			this.current = Module1.bh(array[0], 0);
-			this.hourAverage = Module1.bh(array[1], 0);
-			this.twoHourAverage = Module1.bh(array[2], 0);
-			this.numReadings = Module1.bh(array[3], 0);
+			this.current = Module1.parseIntOrDefault(array[0], 0);
+			this.hourAverage = Module1.parseIntOrDefault(array[1], 0);
+			this.twoHourAverage = Module1.parseIntOrDefault(array[2], 0);
+			this.numReadings = Module1.parseIntOrDefault(array[3], 0);
 		}
 	}
 

@@ -5,6 +5,7 @@ public class _LogElement
     public string date;
     public System.Drawing.Color color;
     public System.Drawing.Color backcolor;
+    public bool forward2irc;
     public System.ValueType Now;
     public System.ConsoleColor consoleColor;
     public System.Enum logType;

@@ -1330,4 +1330,123 @@ public partial class _GUIlog : IDisposable
         Dispose(true);
         GC.SuppressFinalize(this);
     }
+
+    #region moved from the AppVersions copy
+    private void Disposed()
+    {
+        single = null;
+        if (this.ConsolePrint == true)
+        {
+            DisableConsolePrint();
+        }
+        if (this.stdOut != null)
+        {
+            this.stdOut.Dispose();
+        }
+    }
+
+    private void DisposedFinnish()
+    {
+        single = null;
+        if (this.ConsolePrint == true)
+        {
+            DisableConsolePrint();
+        }
+        if (this.stdOut != null)
+        {
+            this.stdOut.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Changes where the logfiles are placed
+    /// </summary>
+    /// <param name="folder"></param>
+    public void enableLogFolder(String folder)
+    {
+        DirectoryInfo infoLog;
+        infoLog = Directory.CreateDirectory(folder);
+        if (infoLog == null)
+        {
+            this.write("Warning can't create Log folder: " + folder);
+        }
+        else
+        {
+            //remove path
+            int end = this.LogFile.LastIndexOf("\\");
+            this.LogFile = folder + this.LogFile.Substring(end);
+            end = this.ErrorLogFile.LastIndexOf("\\");
+            this.ErrorLogFile = folder + this.ErrorLogFile.Substring(end);
+        }
+    }
+
+    public void writeMultiLine(string textmessage, System.Drawing.Color foreground)
+    {
+        if (textmessage != null)
+        {
+            string[] split = textmessage.Split(new String[] { Environment.NewLine, "\r", "\n" }, StringSplitOptions.None);
+            for (int i = 0; i < split.Length; i++)
+            {
+                Color backgroundColor = this.DefaultBackground;
+                write(split[i], foreground, backgroundColor, false, null, null);
+            }
+        }
+    }
+
+    public Boolean writeToListView(string textmessage, System.Drawing.Color farge, System.Drawing.Color background, Boolean forward2irc, Enum logType, ValueType now)
+    {
+        if (this.listViewLog != null && this.listViewLog.InvokeRequired)
+        {
+            _LogElement element = new _LogElement();
+            element.text = textmessage;
+            element.color = farge;
+            element.backcolor = background;
+            element.forward2irc = forward2irc;
+            element.logType = logType;
+            element.Now = now;
+            try
+            {
+                while (this.invokationBlock == true)
+                {
+                    System.Threading.Thread.Sleep(1);
+                }
+                if (this.InvokeTextList.Count == 999)
+                {
+                    element.text = "Flood detected.... (muting lines)..";
+                    this.InvokeTextList.Add(element);
+                }
+                if (this.InvokeTextList.Count < 1000)
+                {
+                    this.InvokeTextList.Add(element);
+                }
+                if (!this.BeginInvokesQueued)
+                {
+                    this.listViewLog.BeginInvoke(new VoidEvent(this.writeList));
+                    this.BeginInvokesQueued = true;
+                    this.invokeCounter = 0;
+                }
+                else
+                {
+                    this.invokeCounter += 1;
+                    if (this.invokeCounter > 10)
+                    {
+                        this.BeginInvokesQueued = false;
+                        this.invokeCounter = 0;
+                    }
+                }
+            }
+            catch (Exception err)
+            {
+                this.write("Log Invoke self: " + err.Message + " stack: " + err.StackTrace);
+            }
+            return true;
+        }
+        return false;
+    }
+
+    public Boolean writeToListView(_LogElement element)
+    {
+        return writeToListView(element.text, element.color, element.backcolor, element.forward2irc, element.logType, element.Now);
+    }
+    #endregion
 }

@@ -32,7 +32,7 @@ public class lock_class : System.IDisposable
     int millisecondsTimeout = -1;
     if (locked)
     {
-      while(millisecondsTimeout >= 0)
+      while(millisecondsTimeout < 0)
       { // подстраховка
         millisecondsTimeout--;
         System.Threading.Thread.Sleep(1);

@@ -103,7 +103,7 @@ public class UpdateFile
     public bool compare(UpdateFile otherFile)
     {
 
-        if (type.Equals(otherFile.type) && Module1.ne(fileName, -4).Equals(otherFile.name))
+        if (type.Equals(otherFile.type) && Module1.mn(fileName, -4).Equals(otherFile.name))
         {
 
             return true;

@@ -28,7 +28,7 @@ namespace FleetAgentModule.LoadableModule {
             }
             data = builder.ToString();
 
-            string hash = Module1.bh(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(data)));
+            string hash = Module1.hashToString(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(data)));
             executionResult = ExecutionResult.NO_NEW_DATA;
             if (force || checkIfDataChanged(hash)) {
                 triggerMail = true;  //new data overview mail should be sent

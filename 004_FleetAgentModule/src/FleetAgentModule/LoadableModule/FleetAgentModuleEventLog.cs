@@ -32,9 +32,9 @@ public class EventLogData
       {
          this.source = d[0];
          String numErrorString = d[1];
-         this.numErrors = Module1.bh(numErrorString, 0);
+         this.numErrors = Module1.parseIntOrDefault(numErrorString, 0);
          String numWarningString = d[2];
-         this.numWarnings = Module1.bh(numWarningString, 0);
+         this.numWarnings = Module1.parseIntOrDefault(numWarningString, 0);
          this.idServerEventSource = 0;
          return true;
       }
@@ -70,7 +70,7 @@ namespace FleetAgentModule.LoadableModule
          
          this.data = sr.ToString();
          
-         string newHash = Module1.bi(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(this.data)));
+         string newHash = Module1.hashToString(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(this.data)));
          this.executionResult = ExecutionResult.NO_NEW_DATA;
          if (force || checkIfDataChanged(newHash))
          {

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace GUIPatchReporter
+{
+    public static class Program
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            _GUIlog log = _GUIlog.getInstance();
+            if (args.Length > 0 && args[0].Equals("/schedule", StringComparison.OrdinalIgnoreCase))
+            {
+                log.EnableConsolePrint();
+                runPlugins(Path.Combine(Application.StartupPath, "plugins"), log);
+                log.DisableConsolePrint();
+            }
+        }
+
+        /// <summary>
+        /// loads every plug-in DLL in folder, runs each module it holds and writes name, result and data to the log
+        /// </summary>
+        public static void runPlugins(string folder, _GUIlog log)
+        {
+            foreach (string file in Directory.GetFiles(folder, "*.dll"))
+            {
+                Type[] types;
+                try
+                {
+                    types = Assembly.LoadFrom(file).GetTypes();
+                }
+                catch (Exception ex)
+                {
+                    log.write("Error loading plugin " + file + ": " + ex.Message, LogType.Error);
+                    continue;
+                }
+                foreach (Type type in types)
+                {
+                    if (type.IsAbstract || type.BaseType == null || type.BaseType.Name != "AFleetAgentModule")
+                        continue;
+                    try
+                    {
+                        object module = Activator.CreateInstance(type);
+                        FieldInfo logging = type.GetField("logging");
+                        logging.SetValue(module, Delegate.CreateDelegate(logging.FieldType, log, "write"));
+                        type.GetMethod("run").Invoke(module, new object[] { false });
+                        string data = (string)type.GetMethod("getData").Invoke(module, null);
+                        log.write(type.Name + ": " + type.GetField("executionResult").GetValue(module)
+                            + ", triggerMail=" + type.GetField("triggerMail").GetValue(module)
+                            + ", alwaysInclude=" + type.GetField("alwaysInclude").GetValue(module), LogType.Info);
+                        if (!string.IsNullOrEmpty(data))
+                            log.writeMultiLine(data.TrimEnd());
+                    }
+                    catch (Exception ex)
+                    {
+                        log.write("Error running " + type.Name + ": " + (ex.InnerException ?? ex).Message, LogType.Error);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+
+/// <summary>
+/// Helpers every part calls: the console and window P/Invokes and small conversions.
+/// </summary>
+public static class Module1
+{
+    [DllImport("kernel32")]
+    public static extern bool AttachConsole(uint dwProcessId);
+
+    [DllImport("kernel32")]
+    public static extern bool AllocConsole();
+
+    [DllImport("kernel32")]
+    public static extern bool FreeConsole();
+
+    [DllImport("kernel32")]
+    public static extern int GetStdHandle(uint nStdHandle);
+
+    [DllImport("user32")]
+    public static extern int GetScrollPos(int hWnd, int nBar);
+
+    public static void Sleep(uint milliseconds)
+    {
+        Thread.Sleep((int)milliseconds);
+    }
+
+    /// <summary>
+    /// hex text of a hash
+    /// </summary>
+    public static string hashToString(byte[] hash)
+    {
+        StringBuilder sb = new StringBuilder(hash.Length * 2);
+        foreach (byte b in hash)
+        {
+            sb.Append(b.ToString("X2"));
+        }
+        return sb.ToString();
+    }
+
+    public static int parseIntOrDefault(string text, int @default)
+    {
+        int value;
+        return int.TryParse(text, out value) ? value : @default;
+    }
+
+    public static int bk(this string text, int @default)
+    {
+        return parseIntOrDefault(text, @default);
+    }
+
+    /// <summary>
+    /// NTFS compression of a (rotated) log file: compact.exe, where there is one
+    /// </summary>
+    public static void setFileCompression(string file)
+    {
+        System.Diagnostics.Process.Start("compact", "/c \"" + file + "\"");
+    }
+
+    public static bool ns(string file)
+    {
+        return File.Exists(file);
+    }
+
+    public static long oq(string file)
+    {
+        return new FileInfo(file).Length;
+    }
+
+    /// <summary>
+    /// text without its last -length characters
+    /// </summary>
+    public static string mn(string text, int length)
+    {
+        return text.Substring(0, text.Length + length);
+    }
+
+    /// <summary>
+    /// the first length characters
+    /// </summary>
+    public static string mp(string text, int length)
+    {
+        return text.Substring(0, length);
+    }
+
+    /// <summary>
+    /// text without its first -length characters
+    /// </summary>
+    public static string mo(string text, int length)
+    {
+        return text.Substring(-length);
+    }
+}

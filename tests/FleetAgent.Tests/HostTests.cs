@@ -30,9 +30,10 @@ public class HostTests
     {
         TestEnv.Reg(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\NOAD", "DisplayVersion", "4.1");
         string first = RunSchedule();
-        foreach (string module in new[] { "AppVersions", "CPU", "EventLog", "LoggedOnUsers", "Network", "USBDevices" })
+        foreach (string module in new[] { "Antivirus", "AppVersions", "CPU", "EventLog", "LoggedOnUsers", "Network", "RAM", "USBDevices" })
             Assert.Matches(@"FleetAgentModule" + module + @": (SUCCESS|NO_NEW_DATA)", first);
         Assert.Contains("AppVersion=NOAD|4.1", first);
+        Assert.Contains("FleetAgentModuleSkyfile: FAILURE", first);
         Assert.Matches(@"::\d\d:\d\d:\d\d cpuload=\d+\|", first);
 
         string second = RunSchedule();

@@ -1,4 +1,7 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Reflection;
+using Microsoft.CSharp;
 using System.Diagnostics;
 using System.IO;
 using GUIPatchReporter;
@@ -67,16 +70,54 @@ public static class TestEnv
     }
 
     /// <summary>
-    /// the host's loader run over a plugins folder that holds the named plug-ins; returns what it logged
+    /// the folder the host's loader runs over for one plug-in (the same each run, so its assembly loads once)
     /// </summary>
-    public static string Schedule(params string[] plugins)
+    public static string PluginFolder(string plugin)
     {
-        string folder = NewFolder("plugins");
-        foreach (string plugin in plugins)
+        string folder = Path.Combine(Root, "plugins", plugin);
+        if (!Directory.Exists(folder))
+        {
+            Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(Bin, "plugins", plugin + ".dll"), Path.Combine(folder, plugin + ".dll"));
+        }
+        return folder;
+    }
+
+    /// <summary>
+    /// the host's loader run over the plug-in; returns what it logged
+    /// </summary>
+    public static string Schedule(string plugin)
+    {
         _GUIlog log = new _GUIlog();
         log.startDump();
-        Program.runPlugins(folder, log);
+        Program.runPlugins(PluginFolder(plugin), log);
         return log.getLogDump();
+    }
+
+    /// <summary>
+    /// the plug-in's own _GUIlog, dumping from now on
+    /// </summary>
+    public static object PluginLog(string plugin)
+    {
+        Type type = Assembly.LoadFrom(Path.Combine(PluginFolder(plugin), plugin + ".dll")).GetType("_GUIlog");
+        object log = type.GetMethod("getInstance").Invoke(null, null);
+        type.GetMethod("startDump").Invoke(log, null);
+        return log;
+    }
+
+    public static string Dump(object pluginLog)
+    {
+        return (string)pluginLog.GetType().GetMethod("getLogDump").Invoke(pluginLog, null);
+    }
+
+    /// <summary>
+    /// a program file with file version info
+    /// </summary>
+    public static void VersionedFile(string path, string version)
+    {
+        CompilerParameters options = new CompilerParameters { OutputAssembly = path, GenerateExecutable = path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) };
+        CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+            "[assembly: System.Reflection.AssemblyFileVersion(\"" + version + "\")] class P { static void Main() { } }");
+        Assert.False(results.Errors.HasErrors);
     }
 }

@@ -38,7 +38,7 @@ namespace FleetAgentModule.LoadableModule
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes(input);
             var sha256 = new SHA256Managed();
             byte[] hashBytes = sha256.ComputeHash(bytes);
-            hash = Module1.at(ref hashBytes);
+            hash = Module1.hashToString(hashBytes);
 
             executionResult = ExecutionResult.NO_NEW_DATA;
             //if data changed

@@ -45,9 +45,9 @@ namespace GUIPatchReporter
                         object module = Activator.CreateInstance(type);
                         FieldInfo logging = type.GetField("logging");
                         logging.SetValue(module, Delegate.CreateDelegate(logging.FieldType, log, "write"));
-                        type.GetMethod("run").Invoke(module, new object[] { false });
+                        object result = type.GetMethod("run").Invoke(module, new object[] { false });
                         string data = (string)type.GetMethod("getData").Invoke(module, null);
-                        log.write(type.Name + ": " + type.GetField("executionResult").GetValue(module)
+                        log.write(type.Name + ": " + result
                             + ", triggerMail=" + type.GetField("triggerMail").GetValue(module)
                             + ", alwaysInclude=" + type.GetField("alwaysInclude").GetValue(module), LogType.Info);
                         if (!string.IsNullOrEmpty(data))

@@ -30,7 +30,7 @@ public class HostTests
     {
         TestEnv.Reg(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\NOAD", "DisplayVersion", "4.1");
         string first = RunSchedule();
-        foreach (string module in new[] { "Antivirus", "AppVersions", "CPU", "EventLog", "LoggedOnUsers", "Network", "RAM", "USBDevices" })
+        foreach (string module in new[] { "Antivirus", "AppVersions", "CPU", "EventLog", "LoggedOnUsers", "Network", "RAM", "USBDevices", "WindowsUpdates" })
             Assert.Matches(@"FleetAgentModule" + module + @": (SUCCESS|NO_NEW_DATA)", first);
         Assert.Contains("AppVersion=NOAD|4.1", first);
         Assert.Contains("FleetAgentModuleSkyfile: FAILURE", first);

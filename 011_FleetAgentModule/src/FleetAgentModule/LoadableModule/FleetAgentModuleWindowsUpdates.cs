@@ -5,7 +5,7 @@ using System.Text;
 
 namespace FleetAgentModule.LoadableModule
 {
-        public class FleetAgentModuleWindowsUpdates : AFleetAgentModule
+        public partial class FleetAgentModuleWindowsUpdates : AFleetAgentModule
         {
                 public FleetAgentModuleWindowsUpdates()
                         : base()
@@ -65,7 +65,7 @@ namespace FleetAgentModule.LoadableModule
                         string dataStr = hashSB.ToString();
 
                         byte[] sha256 = new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(dataStr));
-                        string hash = Module1.cf(sha256);
+                        string hash = Module1.hashToString(sha256);
                         executionResult = ExecutionResult.NO_NEW_DATA;
                         if (force || checkIfDataChanged(hash, 2))
                         {
@@ -99,7 +99,7 @@ namespace FleetAgentModule.LoadableModule
                                         if (fix.ToLower().StartsWith("kb"))
                                         {
                                                 fix = fix.Substring(2);
-                                                int kb = Module1.cg(fix, -1);
+                                                int kb = Module1.parseIntOrDefault(fix, -1);
                                                 if (kb > latestKB)
                                                 {
                                                         latestKB = kb;

@@ -17,6 +17,10 @@ namespace GUIPatchReporter
                 runPlugins(Path.Combine(Application.StartupPath, "plugins"), log);
                 log.DisableConsolePrint();
             }
+            else if (args.Length == 0)
+            {
+                Application.Run(new Configuration());
+            }
         }
 
         /// <summary>

@@ -18,8 +18,20 @@ public static class Module1
     [DllImport("kernel32")]
     public static extern bool FreeConsole();
 
-    [DllImport("kernel32")]
-    public static extern int GetStdHandle(uint nStdHandle);
+    [DllImport("kernel32", EntryPoint = "GetStdHandle")]
+    private static extern int getStdHandle(uint nStdHandle);
+
+    /// <summary>
+    /// kernel32 GetStdHandle, after the runtime's own standard streams are opened: under Mono a
+    /// handle is only usable in a FileStream once the runtime has registered it
+    /// </summary>
+    public static int GetStdHandle(uint nStdHandle)
+    {
+        Console.OpenStandardInput();
+        Console.OpenStandardOutput();
+        Console.OpenStandardError();
+        return getStdHandle(nStdHandle);
+    }
 
     [DllImport("user32")]
     public static extern int GetScrollPos(int hWnd, int nBar);

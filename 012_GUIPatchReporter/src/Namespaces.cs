@@ -2,4 +2,3 @@
 namespace CFileName { }
 namespace LogByRDForm { }
 namespace mailLogger { }
-namespace utils { }

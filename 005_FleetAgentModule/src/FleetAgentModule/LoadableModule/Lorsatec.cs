@@ -4,6 +4,7 @@ using FleetAgentModule;
 using FleetAgentModule.LoadableModule;
 using System.Security.Cryptography;
 using System.Collections.Generic;
+using MissionLorsatec;
 
 namespace FleetAgentModule.LoadableModule
 {
@@ -41,7 +42,7 @@ namespace FleetAgentModule.LoadableModule
             StringBuilder builder = new StringBuilder();
 
 			
-			if (!computer_info.isDalnerio3Server())
+			if (!computer_info.isKuas3Server())
 			{
 				log("Computer is not a DALNERIO 3 server.");
 			}

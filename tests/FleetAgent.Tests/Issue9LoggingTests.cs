@@ -52,6 +52,8 @@ public class Issue9LoggingTests
         Assert.Equal(new[] { "Copy to clipboard", "Save log to file...", "Clear Log" }, list.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text));
 
         list.Items[0].Selected = true;
+        list.ContextMenuStrip.Items[0].PerformClick();
+        Assert.Equal(list.Items[0].Text + " from the window\r\n", Clipboard.GetText());
         list.ContextMenuStrip.Items[2].PerformClick();
         Assert.Equal(0, list.Items.Count);
     }

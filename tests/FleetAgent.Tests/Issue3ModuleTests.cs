@@ -89,14 +89,16 @@ public class Issue3ModuleTests
         memory(8000000, 200000);
         Assert.Contains("FleetAgentModuleRAM: SUCCESS, triggerMail=True", TestEnv.Schedule("FleetAgentModuleRAM"));
         Assert.Equal(1, memoryOverflow());
+        Assert.Contains("FleetAgentModuleRAM: NO_NEW_DATA, triggerMail=False", TestEnv.Schedule("FleetAgentModuleRAM"));
 
         memory(8000000, 1000000);
-        TestEnv.Schedule("FleetAgentModuleRAM");
+        Assert.Contains("FleetAgentModuleRAM: NO_NEW_DATA, triggerMail=False", TestEnv.Schedule("FleetAgentModuleRAM"));
         Assert.Equal(1, memoryOverflow());
 
         memory(8000000, 2000000);
         Assert.Contains("FleetAgentModuleRAM: SUCCESS, triggerMail=True", TestEnv.Schedule("FleetAgentModuleRAM"));
         Assert.Equal(0, memoryOverflow());
+        Assert.Contains("FleetAgentModuleRAM: NO_NEW_DATA, triggerMail=False", TestEnv.Schedule("FleetAgentModuleRAM"));
     }
 
     [Fact]

@@ -28,7 +28,8 @@ namespace FleetAgentModule.LoadableModule
             MemoryInfo actualMemory = getMemoryInfo();
             data = "RAM="+actualMemory.ToString();
 
-            string flip = this.getMemoryFlip(actualMemory)==true ? "1" : "0";
+            this.getMemoryFlip(actualMemory);
+            string flip = moduleReg.ReadW("memoryOverflow", 0).ToString();
             string hash = BitConverter.ToString(new System.Security.Cryptography.SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(flip)));
 
             executionResult = ExecutionResult.NO_NEW_DATA;

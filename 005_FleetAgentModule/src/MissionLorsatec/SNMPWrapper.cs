@@ -208,7 +208,7 @@ namespace MissionLorsatec
             ulong n = 0;
             for (int i = 1; i < value.Length; i++)
             {
-                n = (n << 7) | (ulong)(value[i] & 0x7F);
+                n = (n << 7) | (uint)(value[i] & 0x7F);
                 if ((value[i] & 0x80) == 0)
                 {
                     parts.Add(n);

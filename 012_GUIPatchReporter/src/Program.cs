@@ -30,15 +30,24 @@ namespace GUIPatchReporter
         {
             foreach (string file in Directory.GetFiles(folder, "*.dll"))
             {
+                Assembly assembly;
                 Type[] types;
                 try
                 {
-                    types = Assembly.LoadFrom(file).GetTypes();
+                    assembly = Assembly.LoadFrom(file);
+                    types = assembly.GetTypes();
                 }
                 catch (Exception ex)
                 {
                     log.write("Error loading plugin " + file + ": " + ex.Message, LogType.Error);
                     continue;
+                }
+                // what the plug-in writes to its own _GUIlog goes on to the host log
+                Type pluginLog = assembly.GetType("_GUIlog");
+                if (pluginLog != null)
+                {
+                    FieldInfo outMessage = pluginLog.GetField("EventOutMessage");
+                    outMessage.SetValue(pluginLog.GetMethod("getInstance").Invoke(null, null), Delegate.CreateDelegate(outMessage.FieldType, log, "write"));
                 }
                 foreach (Type type in types)
                 {

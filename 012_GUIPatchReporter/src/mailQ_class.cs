@@ -140,7 +140,6 @@ public class mailQ_class
 
         int next;
         
-        _FileItem fi = FileManagement.GetFilesystemEntries(QueueFolder, isShare(QueueFolder), true);
 
 
         int request_mails = maxQueueLength - 1;
@@ -150,6 +149,7 @@ public class mailQ_class
         if (!this.deleteOldestFiles(request_mails))
             return false;
 
+        _FileItem fi = FileManagement.GetFilesystemEntries(QueueFolder, isShare(QueueFolder), true);
 
 
         // find a new queue file name, it must not exist

@@ -60,9 +60,8 @@ public class Issue3ModuleTests
     public void AntivirusWithoutProductsLogsTheErrorAndStillReportsSophos()
     {
         sophosFolder();
-        object pluginLog = TestEnv.PluginLog("FleetAgentModuleAntivirus");
         string log = TestEnv.Schedule("FleetAgentModuleAntivirus");
-        Assert.Contains("Error no antivirus software detected", TestEnv.Dump(pluginLog));
+        Assert.Contains("Error no antivirus software detected", log);
         Assert.DoesNotContain("Gen::AvClient=", log);
         Assert.Contains("AV::Sophos=10.8.4.227|", log);
     }

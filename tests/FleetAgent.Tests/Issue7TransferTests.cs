@@ -162,7 +162,6 @@ public class Issue7TransferTests : IClassFixture<SftpServer>
         List<string> files = queue.getFiles();
         Assert.Equal(3, files.Count);
         string[] subjects = files.Select(f => queue.loadFile(f).Subject).ToArray();
-        Assert.DoesNotContain("mail 1", subjects);
-        Assert.Contains("mail 5", subjects);
+        Assert.Equal(new[] { "mail 3", "mail 4", "mail 5" }, subjects.OrderBy(s => s));
     }
 }

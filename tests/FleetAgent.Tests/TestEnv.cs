@@ -1,6 +1,5 @@
 using System;
 using System.CodeDom.Compiler;
-using System.Reflection;
 using Microsoft.CSharp;
 using System.Diagnostics;
 using System.IO;
@@ -92,22 +91,6 @@ public static class TestEnv
         log.startDump();
         Program.runPlugins(PluginFolder(plugin), log);
         return log.getLogDump();
-    }
-
-    /// <summary>
-    /// the plug-in's own _GUIlog, dumping from now on
-    /// </summary>
-    public static object PluginLog(string plugin)
-    {
-        Type type = Assembly.LoadFrom(Path.Combine(PluginFolder(plugin), plugin + ".dll")).GetType("_GUIlog");
-        object log = type.GetMethod("getInstance").Invoke(null, null);
-        type.GetMethod("startDump").Invoke(log, null);
-        return log;
-    }
-
-    public static string Dump(object pluginLog)
-    {
-        return (string)pluginLog.GetType().GetMethod("getLogDump").Invoke(pluginLog, null);
     }
 
     /// <summary>

@@ -70,7 +70,7 @@ public static class Module1
     /// </summary>
     public static void setFileCompression(string file)
     {
-        System.Diagnostics.Process.Start("compact", "/c \"" + file + "\"");
+        System.Diagnostics.Process.Start("compact", "/c \"" + file + "\"")?.Dispose();
     }
 
     public static bool ns(string file)

@@ -34,9 +34,9 @@ public class WmiQuery {
 			searcher = new ManagementObjectSearcher(root, query);
 
 
-			ManagementObjectCollection tasks = searcher.Get();
+			using ManagementObjectCollection tasks = searcher.Get();
 
-			foreach (ManagementObject task in tasks) {
+			foreach (ManagementObject task in tasks) using (task) {
 				if (task.ToString().Length <= 0) {
 					continue;
 				}
@@ -120,7 +120,7 @@ public class WmiQuery {
 			if (a.IsSubclassOf(b) || b.IsSubclassOf(a)) {
 				return true;
 			}
-			if (a.BaseType == b.BaseType) {
+			if (a.BaseType == b.BaseType && a.BaseType != null && a.BaseType != typeof(object)) {
 				return true;
 			}
 		}

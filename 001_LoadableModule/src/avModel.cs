@@ -54,7 +54,7 @@ public class avModel {
 			this.displayName = spts[0];
 			string u = spts[1];
 			this.productState = Utilities.str2uint(u, 0);
-			this.pathToSignedProductExe = spts[2];
+			this.pathToSignedReportingExe = spts[2];
 			if (Utilities.str2int(spts[4],-1) == 0) {
 				dmt = spts[3];
 				DmtfTime = dmt;

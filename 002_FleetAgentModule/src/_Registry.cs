@@ -61,6 +61,7 @@ public partial class _Registry {
 
         if (regVigem != null) {
             regNames = regVigem.GetSubKeyNames();
+            regVigem.Close();
         }
 
         return regNames;
@@ -153,6 +154,7 @@ public partial class _Registry {
 
         if (regVigem != null) {
             regNames = regVigem.GetValueNames();
+            regVigem.Close();
         }
 
         return regNames;
@@ -186,6 +188,8 @@ public partial class _Registry {
             exc = e;
             this.p_Log = exc.Message;
             return null;
+        } finally {
+            if (rk != null) rk.Close();
         }
 
         if (rkValue == null) {
@@ -209,7 +213,8 @@ public partial class _Registry {
             rk = Registry.ClassesRoot;
         }
 
-        return (rk.OpenSubKey(location) == null) ? false : true;
+        using RegistryKey opened = rk.OpenSubKey(location);
+        return (opened == null) ? false : true;
     }
     #endregion
     #region write functions

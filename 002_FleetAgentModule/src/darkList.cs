@@ -93,7 +93,7 @@ class darkList : ListView {
 
         protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e) {
             System.Drawing.Rectangle rec = e.Bounds;
-            e.Graphics.FillRectangle(Brushes.Red, rec);
+            e.DrawDefault = true;
         }
 
         protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e) {
@@ -142,12 +142,12 @@ class darkList : ListView {
 
                         // Draw a grid line at the left of all columns lines if left column is not fake
                         Rectangle rec = e.Bounds;
-                        if(rec.X > 0 )e.Graphics.DrawLine(new Pen(GridLinesColor), new Point(e.Bounds.X, e.Bounds.Y), new Point(e.Bounds.X, e.Bounds.Height));
+                        if(rec.X > 0 )using (Pen gridPen = new Pen(GridLinesColor)) e.Graphics.DrawLine(gridPen, new Point(e.Bounds.X, e.Bounds.Y), new Point(e.Bounds.X, e.Bounds.Height));
 
                         //Adding Hightlight curve
 
                         if (enableColumnCurve == true) {
-                            SolidBrush highlight = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
+                            using SolidBrush highlight = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
 
                             Point[] highlightPoints = {new Point( e.Bounds.X + (e.Bounds.Width-20), 0),
                                                        new Point( e.Bounds.Width + e.Bounds.X + 20, 0-20),
@@ -169,7 +169,7 @@ class darkList : ListView {
             //Following Tail
             if (m.Msg == 0x20A) {       //WM_MOUSEWHEEL
                 IntPtr wordParameter = m.WParam;
-                scrollDown = ((wordParameter.ToInt64() & -65536) < 0);
+                scrollDown = (((int)wordParameter.ToInt64() & -65536) < 0);
             }
 
             if(m.Msg == 0x0115){ //WM_VSCROLL        
@@ -182,14 +182,14 @@ class darkList : ListView {
             base.WndProc(ref m);
 
             if (m.Msg == 0x000F && GridLines && this.Items.Count > 0 && View == System.Windows.Forms.View.Details) {
-                Graphics g = this.CreateGraphics();
-                Pen p = new Pen(GridLinesColor);
+                using Graphics g = this.CreateGraphics();
+                using Pen p = new Pen(GridLinesColor);
 
                 IntPtr vs = m.HWnd;
 
                 //0==SB_HORZ
                 //1==SB_VERT
-                int horzScrollPos = Module1.GetScrollPos((int)vs.ToInt64(), 0);
+                int horzScrollPos = -Module1.GetScrollPos((int)vs.ToInt64(), 0);
 
 
                 try { 

@@ -82,6 +82,7 @@ public partial class _Registry
 		if (flag3)
 		{
 			array = registryKey.GetSubKeyNames();
+			registryKey.Close();
 		}
 		return array;
 	}
@@ -211,6 +212,7 @@ public partial class _Registry
 		if (flag4)
 		{
 			array = registryKey.GetValueNames();
+			registryKey.Close();
 		}
 		return array;
 	}
@@ -272,6 +274,11 @@ public partial class _Registry
 			result = null;
 			return result;
 		}
+		finally
+		{
+			if (registryKey != null)
+				registryKey.Close();
+		}
 		bool flag4 = array == null;
 		if (flag4)
 		{
@@ -314,7 +321,8 @@ public partial class _Registry
 				}
 			}
 		}
-		bool result = registryKey.OpenSubKey(location) != null;
+		using RegistryKey opened = registryKey.OpenSubKey(location);
+		bool result = opened != null;
 		return result;
 	}
 

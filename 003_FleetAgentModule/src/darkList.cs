@@ -90,7 +90,7 @@ internal class darkList : ListView
 	protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
 	{
 		Rectangle bounds = e.Bounds;
-		e.Graphics.FillRectangle(Brushes.Red, bounds);
+		e.DrawDefault = true;
 	}
 
 	protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
@@ -106,7 +106,7 @@ internal class darkList : ListView
 		{
 			Color black = Color.Black;
 			Color black2 = Color.Black;
-			LinearGradientBrush linearGradientBrush = new LinearGradientBrush(e.Bounds, black2, black, 90.0f);
+			using LinearGradientBrush linearGradientBrush = new LinearGradientBrush(e.Bounds, black2, black, 90.0f);
 			ColorBlend colorBlend = new ColorBlend(this.ColumnsBackgroundColors.Length);
 			int arg_5E_0 = 0;
 			int num = this.ColumnsBackgroundColors.Length - 1;
@@ -121,12 +121,12 @@ internal class darkList : ListView
 		}
 		else
 		{
-			e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(51, 51, 51)), e.Bounds);
+			using (SolidBrush background = new SolidBrush(Color.FromArgb(51, 51, 51))) e.Graphics.FillRectangle(background, e.Bounds);
 		}
-		StringFormat stringFormat = new StringFormat();
+		using StringFormat stringFormat = new StringFormat();
 		stringFormat.Alignment = StringAlignment.Near;
 		stringFormat.LineAlignment = StringAlignment.Center;
-		SolidBrush textBrush = new SolidBrush(this.ColumnForeColor);
+		using SolidBrush textBrush = new SolidBrush(this.ColumnForeColor);
 		Rectangle bounds = e.Bounds;
 		bounds.X += 5;
 		RectangleF layoutRectangle = bounds;
@@ -140,12 +140,12 @@ internal class darkList : ListView
 			Rectangle bounds5 = e.Bounds;
 			Rectangle bounds6 = e.Bounds;
 			Point point2 = new Point(bounds6.X, bounds5.Height);
-			Pen pen = new Pen(this.GridLinesColor);
+			using Pen pen = new Pen(this.GridLinesColor);
 			e.Graphics.DrawLine(pen, point, point2);
 		}
 		if (this.enableColumnCurve)
 		{
-			SolidBrush brush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
+			using SolidBrush brush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
 			Rectangle bounds7 = e.Bounds;
 			Rectangle bounds8 = e.Bounds;
 			int num3 = bounds7.Width - 20;
@@ -167,7 +167,7 @@ internal class darkList : ListView
 		bool flag = m.Msg == 522;
 		if (flag)
 		{
-			this.scrollDown = (m.WParam.ToInt64() < 0L);
+			this.scrollDown = ((int)m.WParam.ToInt64() < 0);
 		}
 		bool flag2 = m.Msg == 277;
 		if (flag2)
@@ -180,9 +180,9 @@ internal class darkList : ListView
 		bool flag3 = m.Msg == 15 && this.GridLines && this.Items.Count > 0 && base.View == View.Details;
 		if (flag3)
 		{
-			Graphics graphics = this.CreateGraphics();
-			Pen pen = new Pen(this.GridLinesColor);
-			int num2 = Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
+			using Graphics graphics = this.CreateGraphics();
+			using Pen pen = new Pen(this.GridLinesColor);
+			int num2 = -Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
 			try
 			{
 				int num3 = 0;

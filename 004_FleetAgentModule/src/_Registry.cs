@@ -50,6 +50,7 @@ public partial class _Registry {
 		}
 		if (rk != null) {
 			r = rk.GetSubKeyNames();
+			rk.Close();
 		}
 		return r;
 	}
@@ -96,6 +97,7 @@ public partial class _Registry {
 		}
 		if (rk != null) {
 			r = rk.GetValueNames();
+			rk.Close();
 		}
 		return r;
 	}
@@ -133,6 +135,9 @@ public partial class _Registry {
 			this.p_Log=ex.Message;
 			return null;
 		}
+		finally {
+			if (rk != null) rk.Close();
+		}
 		if (sValue2 == null) {
 			this.p_Log="RegValue empty!";
 			return null;
@@ -156,7 +161,8 @@ public partial class _Registry {
 		else {
 			rk = Registry.ClassesRoot;
 		}
-		return rk.OpenSubKey(@location) == null ? false : true;
+		using RegistryKey opened = rk.OpenSubKey(@location);
+		return opened == null ? false : true;
 	}
 	
 	public bool WriteW(string KeyName, int Value) {

@@ -94,7 +94,7 @@ internal class darkList: ListView {
 	protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
 	{
 		Rectangle rect = e.Bounds;
-		e.Graphics.FillRectangle(Brushes.Red, rect);
+		e.DrawDefault = true;
 	}
 
 	protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
@@ -109,7 +109,7 @@ internal class darkList: ListView {
 		if(ColumnsBackgroundColors!= null) {
 			Color color2 = Color.Black;
 			Color color1 = Color.Black;
-			LinearGradientBrush background_brush = new LinearGradientBrush(e.Bounds, color1, color2, 90, false);
+			using LinearGradientBrush background_brush = new LinearGradientBrush(e.Bounds, color1, color2, 90, false);
 			ColorBlend blend = new ColorBlend(ColumnsBackgroundColors.Length);
 			for (int x = 0; x < ColumnsBackgroundColors.Length; x++)
 			{
@@ -120,12 +120,12 @@ internal class darkList: ListView {
 			background_brush.InterpolationColors = blend;
 			e.Graphics.FillRectangle(background_brush, e.Bounds);
 		} else {
-			e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(51, 51, 51)), e.Bounds);
+			using (SolidBrush background = new SolidBrush(Color.FromArgb(51, 51, 51))) e.Graphics.FillRectangle(background, e.Bounds);
 		}
-		StringFormat format = new StringFormat();
+		using StringFormat format = new StringFormat();
 		format.Alignment = StringAlignment.Near;
 		format.LineAlignment = StringAlignment.Center;
-		SolidBrush brush = new SolidBrush(ColumnForeColor);
+		using SolidBrush brush = new SolidBrush(ColumnForeColor);
 		Rectangle textRect = e.Bounds;
 		textRect.X = textRect.X + 5;
 		RectangleF rect = textRect;
@@ -135,7 +135,7 @@ internal class darkList: ListView {
 		if(rect_st.X > 0) {
 			Point point1_st = new Point(e.Bounds.X, e.Bounds.Y);
 			Point point2_st = new Point(e.Bounds.X, e.Bounds.Height);
-			Pen p_st = new Pen(GridLinesColor);
+			using Pen p_st = new Pen(GridLinesColor);
 			e.Graphics.DrawLine(p_st, point1_st, point2_st);
 		}
 		
@@ -151,7 +151,7 @@ internal class darkList: ListView {
 			};
 			
 			e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-			e.Graphics.FillClosedCurve(new SolidBrush(Color.FromArgb(25, 255, 255, 255)), points, System.Drawing.Drawing2D.FillMode.Winding, -0.4f);
+			using (SolidBrush curve = new SolidBrush(Color.FromArgb(25, 255, 255, 255))) e.Graphics.FillClosedCurve(curve, points, System.Drawing.Drawing2D.FillMode.Winding, -0.4f);
 		}
 		
 	}
@@ -159,7 +159,7 @@ internal class darkList: ListView {
 	protected override void WndProc(ref Message m) {
 		// sniff m.Msg == WM_MOUSEWHEEL and distinguish between scroll down and scroll up.
 		if (m.Msg == 522 ) {
-			if ((m.WParam.ToInt64() & -65536L) < 0) {
+			if (((int)m.WParam.ToInt64() & -65536) < 0) {
 				this.scrollDown = true;
 			}
 			else {
@@ -180,9 +180,9 @@ internal class darkList: ListView {
 		if (m.Msg != 15 ||  !this.GridLines ||  this.Items.Count <= 0 ||  this.View != View.Details) {
 			return;
 		}
-		Graphics g = this.CreateGraphics();
-		Pen p = new Pen(this.GridLinesColor);
-		int x = Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
+		using Graphics g = this.CreateGraphics();
+		using Pen p = new Pen(this.GridLinesColor);
+		int x = -Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
 		try {
 			for (int i=0 ; i < Columns.Count ; i++) {
 				x =  Columns[i].Width + x;

@@ -14,13 +14,13 @@ public class ILO
 
     public ILO(string data)
     {
-        fromString(data);
-        // override cause this expression is taken differently in this class
+        // defaults, taken differently in this class, for what the record does not hold
         name = (int)NameEnum.Other;
 		status = (int)StatusEnum.NotResponding;
 		licenseActive = 0;
         romDate = "";
         romRevision = "";
+        fromString(data);
     }
 
     public ILO()

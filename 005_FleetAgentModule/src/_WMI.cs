@@ -43,7 +43,7 @@ public class _WMI
 		{
 			// if a does not inherit b and b does not inherit a
 			// if the type of a does not equal the type of b
-			if ((!a.IsSubclassOf(b) && !b.IsSubclassOf(a)) && (a.BaseType != b.BaseType))
+			if ((!a.IsSubclassOf(b) && !b.IsSubclassOf(a)) && (a.BaseType != b.BaseType || a.BaseType == null || a.BaseType == typeof(object)))
 			{
 				return false;
 			}
@@ -81,7 +81,9 @@ public class _WMI
 		try
 		{
 			searcher = new ManagementObjectSearcher(root, query);
-			foreach (ManagementObject mob in searcher.Get())
+			using ManagementObjectCollection mobs = searcher.Get();
+			foreach (ManagementObject mob in mobs)
+			using (mob)
 			{
 				if (mob.ToString().Length > 0)
 				{

@@ -518,14 +518,17 @@ public partial class _GUIlog : IDisposable
                 Thread.Sleep(1);
             }
 
-            if (InvokeTextList.Count == 999)
+            lock (InvokeTextList)
             {
-                element.text = "Flood detected.... (muting lines)..";
-                InvokeTextList.Add(element);
-            }
+                if (InvokeTextList.Count == 999)
+                {
+                    element.text = "Flood detected.... (muting lines)..";
+                    InvokeTextList.Add(element);
+                }
 
-            if (InvokeTextList.Count <= 1000)
-                InvokeTextList.Add(element);
+                if (InvokeTextList.Count <= 1000)
+                    InvokeTextList.Add(element);
+            }
 
             if (!BeginInvokesQueued)
             {
@@ -657,6 +660,8 @@ public partial class _GUIlog : IDisposable
         }
         finally
         {
+            if (sw != null)
+                sw.Close();
             fileLock.release();
         }
     }
@@ -686,13 +691,19 @@ public partial class _GUIlog : IDisposable
             {
                 StreamWriter sw = new StreamWriter(file, false);
                 dumpLock.waitForRelease();
-                foreach (_LogElement element in dump)
+                try
                 {
-                    sw.WriteLine(element.date + "::" + element.time + " " + element.text);
+                    foreach (_LogElement element in dump)
+                    {
+                        sw.WriteLine(element.date + "::" + element.time + " " + element.text);
+                    }
+                    sw.Flush();
                 }
-                dumpLock.release();
-                sw.Flush();
-                sw.Close();
+                finally
+                {
+                    dumpLock.release();
+                    sw.Close();
+                }
                 return true;
             }
             Color red = Color.Red;
@@ -837,7 +848,9 @@ public partial class _GUIlog : IDisposable
     {
         try
         {
-            int lastSlash = file.LastIndexOf(@"\", StringComparison.Ordinal);
+            int lastSlash = file.LastIndexOfAny(new[] { '\\', '/' });
+            if (lastSlash < 0)
+                return true;
             if (lastSlash <= file.Length)
             {
                 string dir = file.Substring(0, lastSlash);
@@ -919,7 +932,7 @@ public partial class _GUIlog : IDisposable
     protected void listView1_DrawColumnHeader(object sender,
         DrawListViewColumnHeaderEventArgs e)
     {
-        LinearGradientBrush brush =
+        using LinearGradientBrush brush =
             new LinearGradientBrush(e.Bounds, Color.Black, Color.Black, 90.0f, false);
         ColorBlend cb = new ColorBlend(ColumnsBackgroundColors.Length);
 
@@ -937,11 +950,11 @@ public partial class _GUIlog : IDisposable
         Rectangle rect = (Rectangle)e.Bounds;
         e.Graphics.FillRectangle(brush, rect);
 
-        StringFormat sf = new StringFormat();
+        using StringFormat sf = new StringFormat();
         sf.Alignment = StringAlignment.Near;
         sf.LineAlignment = StringAlignment.Center;
 
-        SolidBrush solidBrush = new SolidBrush(ColumnForeColor);
+        using SolidBrush solidBrush = new SolidBrush(ColumnForeColor);
 
         Rectangle stringRect = e.Bounds;
         stringRect.X += 5;
@@ -953,12 +966,12 @@ public partial class _GUIlog : IDisposable
         {
             Point calc1 = new Point(e.Bounds.X, e.Bounds.Y);
             Point calc2 = new Point(e.Bounds.X, e.Bounds.Height);
-            Pen pen = new Pen(Color.FromArgb(50, Color.White), 3);
+            using Pen pen = new Pen(Color.FromArgb(50, Color.White), 3);
             e.Graphics.DrawLine(pen, calc1, calc2);
             e.Graphics.DrawLine(Pens.White, calc1, calc2);
         }
 
-        SolidBrush bod = new SolidBrush(Color.FromArgb(20, 255, 255, 255));
+        using SolidBrush bod = new SolidBrush(Color.FromArgb(20, 255, 255, 255));
         Point[] curvePoints =
         {
             new Point(e.Bounds.X + e.Bounds.Width - 20, 0),
@@ -1107,6 +1120,7 @@ public partial class _GUIlog : IDisposable
 
         invokationBlock = true;
         listViewLog.BeginUpdate();
+        lock (InvokeTextList)
         try
         {
             int count = InvokeTextList.Count;
@@ -1410,14 +1424,17 @@ public partial class _GUIlog : IDisposable
                 {
                     System.Threading.Thread.Sleep(1);
                 }
-                if (this.InvokeTextList.Count == 999)
+                lock (this.InvokeTextList)
                 {
-                    element.text = "Flood detected.... (muting lines)..";
-                    this.InvokeTextList.Add(element);
-                }
-                if (this.InvokeTextList.Count < 1000)
-                {
-                    this.InvokeTextList.Add(element);
+                    if (this.InvokeTextList.Count == 999)
+                    {
+                        element.text = "Flood detected.... (muting lines)..";
+                        this.InvokeTextList.Add(element);
+                    }
+                    if (this.InvokeTextList.Count < 1000)
+                    {
+                        this.InvokeTextList.Add(element);
+                    }
                 }
                 if (!this.BeginInvokesQueued)
                 {

@@ -1,6 +1,6 @@
 public class lock_class : System.IDisposable
 {
-  private bool locked;
+  private volatile bool locked;
   public lock_class()
   {
     locked = false;
@@ -9,6 +9,7 @@ public class lock_class : System.IDisposable
     {}
   private void DisposeUnmanaged()
     {}
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
   public void waitForRelease(int millisecondsTimeout)
   {
     if (millisecondsTimeout == 0) {
@@ -27,6 +28,7 @@ public class lock_class : System.IDisposable
     }
     locked = true;
   }
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
   public void waitForRelease()
   {
     int millisecondsTimeout = -1;

@@ -8,6 +8,6 @@ public static class Tools
     /// </summary>
     public static string createDataHash(ref string data)
     {
-        return Module1.hashToString(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(data)));
+        return Module1.hashToString(new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(data)));
     }
 }

@@ -64,6 +64,7 @@ public partial class _Registry
         if (RegRead != null)
         {
             result = RegRead.GetSubKeyNames();
+            RegRead.Close();
         }
 
         return result;
@@ -171,6 +172,7 @@ public partial class _Registry
         if (RegRead != null)
         {
             result = RegRead.GetValueNames();
+            RegRead.Close();
         }
 
         return result;
@@ -221,6 +223,8 @@ public partial class _Registry
         }
         finally
         {
+            if (RegRead != null)
+                RegRead.Close();
         }
 
         if (result == null)
@@ -253,7 +257,8 @@ public partial class _Registry
             RegRead = Microsoft.Win32.Registry.ClassesRoot;
         }
 
-        bool result = ((RegRead.OpenSubKey(location)) == null ? false : true);
+        using RegistryKey opened = RegRead.OpenSubKey(location);
+        bool result = ((opened) == null ? false : true);
 
         return result;
     }

@@ -36,7 +36,9 @@ public class _WMI
         try
         {
             searcher = new ManagementObjectSearcher(root, query);
-            foreach (ManagementObject mo in searcher.Get())
+            using ManagementObjectCollection mos = searcher.Get();
+            foreach (ManagementObject mo in mos)
+            using (mo)
             {
                 if (mo.ToString().Length > 0)
                 {
@@ -130,7 +132,7 @@ public class _WMI
 
         if ((a != null) && (b != null))
         {
-            if (a.IsSubclassOf(b) == true || b.IsSubclassOf(a) == true || a.BaseType == b.BaseType)
+            if (a.IsSubclassOf(b) == true || b.IsSubclassOf(a) == true || a.BaseType == b.BaseType && a.BaseType != null && a.BaseType != typeof(object))
                 return true;
         }
         return false;

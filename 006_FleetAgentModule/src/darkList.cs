@@ -131,7 +131,7 @@ class darkList : ListView
     protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
     {
         Rectangle rect2 = e.Bounds;
-        e.Graphics.FillRectangle(Brushes.Red, rect2);
+        e.DrawDefault = true;
     }
 
     protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
@@ -151,7 +151,7 @@ class darkList : ListView
             Color backTo = Color.Black;
             Color backfrom = Color.Black;
 
-            LinearGradientBrush backBrush = new LinearGradientBrush(e.Bounds, backfrom, backTo, 90, false);
+            using LinearGradientBrush backBrush = new LinearGradientBrush(e.Bounds, backfrom, backTo, 90, false);
             ColorBlend colorBlend = new ColorBlend(ColumnsBackgroundColors.Length);
             for (int i = 0; i < ColumnsBackgroundColors.Length; ++i)
             {
@@ -169,18 +169,18 @@ class darkList : ListView
         }
         else
         {
-            SolidBrush bgbrush = new SolidBrush(Color.FromArgb(51, 51, 51));
+            using SolidBrush bgbrush = new SolidBrush(Color.FromArgb(51, 51, 51));
             Rectangle rectmain = e.Bounds;
             e.Graphics.FillRectangle(bgbrush, rectmain);
         }
 
         //center string
-        StringFormat sf = new StringFormat();
+        using StringFormat sf = new StringFormat();
         sf.Alignment = StringAlignment.Near;
         sf.LineAlignment = StringAlignment.Center;
 
         //define brush
-        SolidBrush tbrush = new SolidBrush(ColumnForeColor);
+        using SolidBrush tbrush = new SolidBrush(ColumnForeColor);
 
         //for some odd reason the drawing is not created to the middle of the Controll itself (Centered on the text)
         //so we need to do some stufff first
@@ -200,7 +200,7 @@ class darkList : ListView
             Point leftBottom = new Point(e.Bounds.X, e.Bounds.Y);
             Point leftTop = new Point(e.Bounds.X, e.Bounds.Height);
 
-            Pen pen = new Pen(GridLinesColor);
+            using Pen pen = new Pen(GridLinesColor);
             e.Graphics.DrawLine(pen, leftBottom, leftTop);
         }
 
@@ -209,7 +209,7 @@ class darkList : ListView
         {
             //now do "curve" at the end of the Header Columns
             //set the points
-            SolidBrush curveBrush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
+            using SolidBrush curveBrush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
             
             Point right = new Point(e.Bounds.X + e.Bounds.Width - 20, 0);
             Point rightTop = new Point(e.Bounds.Width + e.Bounds.X + 20, -20);
@@ -236,7 +236,7 @@ class darkList : ListView
     {
         if (m.Msg == 0x020A)
         {
-            if ((m.WParam.ToInt64() & -65536L) < 0)
+            if (((int)m.WParam.ToInt64() & -65536) < 0)
             {
                 scrollDown = true;
             }
@@ -258,9 +258,9 @@ class darkList : ListView
 
         if (m.Msg == 15 && GridLines == true && Items.Count > 0 && View == View.Details)
         {
-            Graphics graph = this.CreateGraphics();
-            Pen pen = new Pen(GridLinesColor);
-            int scrollPos = Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0); //Get horz. scroll bar possition.
+            using Graphics graph = this.CreateGraphics();
+            using Pen pen = new Pen(GridLinesColor);
+            int scrollPos = -Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0); //Get horz. scroll bar possition.
 
             try
             {

@@ -19,6 +19,7 @@ public class NetworkInterfaceData
 
 	public NetworkInterfaceData(String data)
 	{
+		DNS = new List<String>();
 		fromString(data);
 	}
 

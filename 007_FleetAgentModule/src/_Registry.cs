@@ -62,6 +62,7 @@ using Microsoft.Win32;
 		if (RegValue != null)
 		{
 			result = RegValue.GetSubKeyNames();
+			RegValue.Close();
 		}
 
 		return result;
@@ -192,6 +193,7 @@ using Microsoft.Win32;
 		if (RegValue != null)
 		{
 			result = RegValue.GetValueNames();
+			RegValue.Close();
 		}
 
 		return result;
@@ -233,6 +235,11 @@ using Microsoft.Win32;
 			p_Log = exception.Message;
 			return null;
 		}
+		finally
+		{
+			if (RegValue != null)
+				RegValue.Close();
+		}
 
 		if (result == null)
 		{
@@ -260,7 +267,8 @@ using Microsoft.Win32;
 		else
 			regValue = Microsoft.Win32.Registry.ClassesRoot;
 
-		bool result = regValue.OpenSubKey(location) != null;
+		using Microsoft.Win32.RegistryKey opened = regValue.OpenSubKey(location);
+		bool result = opened != null;
 		return result;
 	}
 

@@ -81,7 +81,7 @@ class darkList : ListView
 
 	protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
 	{
-		e.Graphics.FillRectangle(Brushes.Red, e.Bounds);
+		e.DrawDefault = true;
 	}
 
 	protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
@@ -96,7 +96,7 @@ class darkList : ListView
 
 		if (ColumnsBackgroundColors != null)
 		{
-			LinearGradientBrush gradientBrush = new LinearGradientBrush(e.Bounds, Color.Black, Color.Black, 90f, false);
+			using LinearGradientBrush gradientBrush = new LinearGradientBrush(e.Bounds, Color.Black, Color.Black, 90f, false);
 			ColorBlend blend = new ColorBlend(ColumnsBackgroundColors.Length);
 			for (int i = 0; i <= ColumnsBackgroundColors.Length - 1; i++)
 			{
@@ -108,14 +108,14 @@ class darkList : ListView
 		}
 		else
 		{
-			SolidBrush backgroundBrush = new SolidBrush(Color.FromArgb(51, 51, 51));
+			using SolidBrush backgroundBrush = new SolidBrush(Color.FromArgb(51, 51, 51));
 			e.Graphics.FillRectangle(backgroundBrush, e.Bounds);
 		}
 
-		StringFormat format = new StringFormat();
+		using StringFormat format = new StringFormat();
 		format.Alignment = StringAlignment.Near;
 		format.LineAlignment = StringAlignment.Center;
-		SolidBrush textBrush = new SolidBrush(ColumnForeColor);
+		using SolidBrush textBrush = new SolidBrush(ColumnForeColor);
 		Rectangle textBounds = e.Bounds;
 		textBounds.X += 5;
 		e.Graphics.DrawString(e.Header.Text, e.Font, textBrush, (RectangleF)textBounds, format);
@@ -125,12 +125,12 @@ class darkList : ListView
 		{
 			Point top = new Point(bounds.X, bounds.Y);
 			Point bottom = new Point(bounds.X, bounds.Height);
-			e.Graphics.DrawLine(new Pen(GridLinesColor), top, bottom);
+			using (Pen gridPen = new Pen(GridLinesColor)) e.Graphics.DrawLine(gridPen, top, bottom);
 		}
 
 		if (enableColumnCurve)
 		{
-			SolidBrush curveBrush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
+			using SolidBrush curveBrush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
 			Point[] points = new Point[5];
 			points[0] = new Point(bounds.X + bounds.Width - 20, 0);
 			points[1] = new Point(bounds.Width + bounds.X + 20, -20);
@@ -150,7 +150,7 @@ class darkList : ListView
 
 		if (m.Msg == WM_MOUSEWHEEL)
 		{
-			scrollDown = (m.WParam.ToInt64() & -65536L) < 0L;
+			scrollDown = ((int)m.WParam.ToInt64() & -65536) < 0;
 		}
 
 		if (m.Msg == WM_VSCROLL)
@@ -164,9 +164,9 @@ class darkList : ListView
 
 		if (m.Msg == WM_PAINT && GridLines && Items.Count > 0 && View == View.Details)
 		{
-			Graphics graphics = this.CreateGraphics();
-			Pen pen = new Pen(GridLinesColor);
-			int x = GetScrollPos((int)m.HWnd.ToInt64(), 0);
+			using Graphics graphics = this.CreateGraphics();
+			using Pen pen = new Pen(GridLinesColor);
+			int x = -GetScrollPos((int)m.HWnd.ToInt64(), 0);
 			try
 			{
 				for (int i = 0; i < Columns.Count; i++)

@@ -33,7 +33,9 @@ public class _WMI
         try
         {
             searcher = new ManagementObjectSearcher(root, query);
-            foreach (ManagementObject m_loopVariable in searcher.Get())
+            using ManagementObjectCollection objects = searcher.Get();
+            foreach (ManagementObject m_loopVariable in objects)
+            using (m_loopVariable)
             {
                 m = m_loopVariable;
                 if (m.ToString().Length > 0)
@@ -127,7 +129,7 @@ public class _WMI
 
         if ((object)a != null && (object)b != null)
         {
-            return (a.IsSubclassOf(b) || b.IsSubclassOf(a) || a.BaseType == b.BaseType);
+            return (a.IsSubclassOf(b) || b.IsSubclassOf(a) || a.BaseType == b.BaseType && a.BaseType != null && a.BaseType != typeof(object));
         }
 
         return false;

@@ -100,7 +100,7 @@ class darkList : ListView
             IntPtr wTemp;
             wTemp = m.WParam;
 
-            if ((wTemp.ToInt64() & ~0xFFFFL) < 0)
+            if (((int)wTemp.ToInt64() & ~0xFFFF) < 0)
                 scrollDown = true;
             else 
                 scrollDown = false;
@@ -126,11 +126,11 @@ class darkList : ListView
             // Grab your device context.
             if (Items.Count > 0 && View == System.Windows.Forms.View.Details)
             {
-                Graphics g = this.CreateGraphics();
-                Pen p = new Pen(GridLinesColor);
+                using Graphics g = this.CreateGraphics();
+                using Pen p = new Pen(GridLinesColor);
                 IntPtr myHandle;
                 myHandle = m.HWnd;
-                int sp = Module1.GetScrollPos((int)myHandle.ToInt64(), 0);   // 0 = SB_HORZ
+                int sp = -Module1.GetScrollPos((int)myHandle.ToInt64(), 0);   // 0 = SB_HORZ
                 try
                 {
                     for (int i = 0; i < this.Columns.Count; i++)
@@ -178,7 +178,7 @@ class darkList : ListView
     protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
     {
         Rectangle rect = e.Bounds;
-        e.Graphics.FillRectangle(Brushes.Red, rect);
+        e.DrawDefault = true;
     }
 
     protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
@@ -197,7 +197,7 @@ class darkList : ListView
             Color startColor = Color.Black;
             Color endColor = Color.Black;
 
-            System.Drawing.Drawing2D.LinearGradientBrush myBrushB = new System.Drawing.Drawing2D.LinearGradientBrush(e.Bounds, startColor, endColor, 90, false);
+            using System.Drawing.Drawing2D.LinearGradientBrush myBrushB = new System.Drawing.Drawing2D.LinearGradientBrush(e.Bounds, startColor, endColor, 90, false);
             System.Drawing.Drawing2D.ColorBlend blend = new System.Drawing.Drawing2D.ColorBlend(ColumnsBackgroundColors.Length);
 
             for (int i = 0; i < ColumnsBackgroundColors.Length; i++)
@@ -213,15 +213,15 @@ class darkList : ListView
         }
         else
         {
-            SolidBrush myBrushA = new SolidBrush(Color.FromArgb(51, 51, 51));
+            using SolidBrush myBrushA = new SolidBrush(Color.FromArgb(51, 51, 51));
             e.Graphics.FillRectangle(myBrushA, e.Bounds);
         }
 
         // draw text
-        StringFormat sf = new StringFormat();
+        using StringFormat sf = new StringFormat();
         sf.Alignment = StringAlignment.Near;
         sf.LineAlignment = StringAlignment.Center;
-        SolidBrush FGBrush = new SolidBrush(ColumnForeColor);
+        using SolidBrush FGBrush = new SolidBrush(ColumnForeColor);
         Rectangle rec = e.Bounds;
         rec.X = rec.X + 5;
         RectangleF myTextBox = rec;
@@ -231,13 +231,13 @@ class darkList : ListView
         // draw lines
         if (e.Bounds.X > 0)
         {
-            Pen drawPen = new Pen(GridLinesColor);
+            using Pen drawPen = new Pen(GridLinesColor);
             e.Graphics.DrawLine(drawPen, new System.Drawing.Point(e.Bounds.X, e.Bounds.Y), new System.Drawing.Point(e.Bounds.X, e.Bounds.Height));
         }
         // draw curve
         if (enableColumnCurve == true)
         {
-            SolidBrush brush3 = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
+            using SolidBrush brush3 = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
             int x = (e.Bounds.Width - 20);
             System.Drawing.Point A = new System.Drawing.Point(e.Bounds.X + x, 0);
             System.Drawing.Point B = new System.Drawing.Point(e.Bounds.Width + e.Bounds.X + 20, -20);

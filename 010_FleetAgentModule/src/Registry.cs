@@ -69,7 +69,7 @@ public partial class _Registry
             this.p_Log = "Error in ListKeys" + exception.Message;
             return rk;
         }
-        if (reg != null) { rk = reg.GetSubKeyNames(); }
+        if (reg != null) { rk = reg.GetSubKeyNames(); reg.Close(); }
         return rk;
     }
 
@@ -151,7 +151,7 @@ public partial class _Registry
             this.p_Log = "Error in ListKeys" + exception.Message;
             return rk;
         }
-        if (reg != null) { rk = reg.GetValueNames(); }
+        if (reg != null) { rk = reg.GetValueNames(); reg.Close(); }
         return rk;
     }
 
@@ -184,6 +184,7 @@ public partial class _Registry
             p_Log = exception.Message;
             return null;
         }
+        finally { if (reg != null) { reg.Close(); } }
 
         if (retVal == null) { p_Log = "RegValue empty!"; return null; }
         else return retVal;
@@ -197,7 +198,8 @@ public partial class _Registry
         else if (userRoot == "HKEY_USERS") { Key = Registry.Users; }
         else { Key = Registry.ClassesRoot; }
 
-        Boolean bret = Key.OpenSubKey(location) == null ? false : true;
+        using Microsoft.Win32.RegistryKey opened = Key.OpenSubKey(location);
+        Boolean bret = opened == null ? false : true;
 
         return bret;
     }
@@ -241,7 +243,7 @@ public partial class _Registry
     {
         p_Log = "";
         String retVal = Read(KeyName);
-        if (retVal.Length == 0) { return Default; } //key doesnt exist, return default entered
+        if (retVal.Length == 0) { if (writeDefault) { Write(KeyName, Default); } return Default; } //key doesnt exist, return default entered and made
         else if (p_Log.Length > 0 && retVal.Equals("FAIL")) { if (writeDefault) { Write(KeyName, Default); } return Default; }//not understood error return default, make key
         else { return retVal; }
     }

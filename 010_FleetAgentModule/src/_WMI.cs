@@ -47,7 +47,9 @@ public class _WMI
         {
             moSearcher = new ManagementObjectSearcher(root, query);
 
-            foreach (ManagementObject queryObj in moSearcher.Get())
+            using ManagementObjectCollection queryObjs = moSearcher.Get();
+            foreach (ManagementObject queryObj in queryObjs)
+            using (queryObj)
             {
                 if (queryObj.ToString().Length <= 0) continue;
 
@@ -133,7 +135,7 @@ public class _WMI
     {
         if (a == b) return true;                        //equal
         if (a != null && b != null)
-            if (a.IsSubclassOf(b) || b.IsSubclassOf(a) || a.BaseType == b.BaseType)
+            if (a.IsSubclassOf(b) || b.IsSubclassOf(a) || a.BaseType == b.BaseType && a.BaseType != null && a.BaseType != typeof(object))
                 return true;                            //check inheretance
         return false;                                   //no successfull comparison
     }

@@ -88,7 +88,7 @@ using System.Drawing.Drawing2D;
         protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
         {
             Rectangle bounds = e.Bounds;
-            e.Graphics.FillRectangle(Brushes.Red, bounds);
+            e.DrawDefault = true;
         }
         public Color GridLinesColor;
         protected void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
@@ -104,7 +104,7 @@ using System.Drawing.Drawing2D;
             {
                 Color color=Color.Black;
                 Color color2=Color.Black;
-                var brush = new LinearGradientBrush(e.Bounds, color2, color, 90, false);
+                using var brush = new LinearGradientBrush(e.Bounds, color2, color, 90, false);
                 var blend = new ColorBlend(ColumnsBackgroundColors.Length);
                 for (int i = 0; i < ColumnsBackgroundColors.Length; i++)
                 {
@@ -117,12 +117,12 @@ using System.Drawing.Drawing2D;
             }
             else
             {
-                e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(51, 51, 51)), e.Bounds);
+                using (var background = new SolidBrush(Color.FromArgb(51, 51, 51))) e.Graphics.FillRectangle(background, e.Bounds);
             }
-            StringFormat sf = new StringFormat();
+            using StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Near;
             sf.LineAlignment = StringAlignment.Center;
-            var brush1 = new SolidBrush(ColumnForeColor);
+            using var brush1 = new SolidBrush(ColumnForeColor);
             RectangleF rect = e.Bounds;
             var bounds = e.Bounds;
             bounds.X += 5;
@@ -133,14 +133,14 @@ using System.Drawing.Drawing2D;
             {
                 Point topLeft = new Point(e.Bounds.X, e.Bounds.Y);
                 Point bottomLeft = new Point(e.Bounds.X, e.Bounds.Height);
-                Pen p = new Pen(GridLinesColor);
+                using Pen p = new Pen(GridLinesColor);
                 e.Graphics.DrawLine(p, topLeft, bottomLeft);
             }
 
             //curve
             if (enableColumnCurve)
             {
-                SolidBrush b = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
+                using SolidBrush b = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
                 Point p1 = new Point(e.Bounds.X + (e.Bounds.Width - 20), 0);
                 Point p2 = new Point(e.Bounds.Width + e.Bounds.X + 20, -20);
                 Point p3 = new Point(e.Bounds.X + e.Bounds.Width, e.Bounds.Height);
@@ -155,7 +155,7 @@ using System.Drawing.Drawing2D;
         {
             if (m.Msg == 522)
             {
-                scrollDown = m.WParam.ToInt64() < 0;
+                scrollDown = (int)m.WParam.ToInt64() < 0;
             }
             if(m.Msg==277)
             {
@@ -168,8 +168,8 @@ using System.Drawing.Drawing2D;
             {
                 using (Graphics g = this.CreateGraphics())
                 {
-                    Pen linePen = new Pen(GridLinesColor);
-                    int x = Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
+                    using Pen linePen = new Pen(GridLinesColor);
+                    int x = -Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
                     try
                     {
                         for (int i = 0; i < Columns.Count; i++)

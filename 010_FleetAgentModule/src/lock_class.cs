@@ -1,6 +1,6 @@
 public class lock_class : System.IDisposable {
 
-	bool locked;
+	volatile bool locked;
 
 	public lock_class(){
 		locked = false;
@@ -29,6 +29,7 @@ public class lock_class : System.IDisposable {
 	}
 	#endregion
 
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 	public void waitForRelease( int millisecondsTimeout){
 
 		if (millisecondsTimeout == 0) millisecondsTimeout = 1;
@@ -47,13 +48,14 @@ public class lock_class : System.IDisposable {
 		locked = true;
 	}
 
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 	public void waitForRelease() {
 
 		int millisecondsTimeout = -1;
 
 		if (locked) {
 
-			while (millisecondsTimeout >= 0) {
+			while (millisecondsTimeout < 0) {
 				millisecondsTimeout -= 1;
 				System.Threading.Thread.Sleep(1);
 				if (!locked) break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Management;
 
 public class WmiHelper
@@ -41,7 +42,9 @@ public class WmiHelper
                 try
                 {
                         searcher = new ManagementObjectSearcher(root, query);
-                        foreach (ManagementObject server_loopVariable in searcher.Get())
+                        using ManagementObjectCollection servers = searcher.Get();
+                        foreach (ManagementObject server_loopVariable in servers)
+                        using (server_loopVariable)
                         {
                                 server = server_loopVariable;
                                 if (server.ToString().Length == 0) { continue; }
@@ -68,7 +71,7 @@ public class WmiHelper
                                                                         }
                                                                         return;
                                                                 }
-                                                                string[] stringArray = server[prop] as string[];
+                                                                string[] stringArray = ((Array)server[prop]).Cast<object>().Select(Convert.ToString).ToArray();
                                                                 if (stringArray != null && stringArray.Length > 0)
                                                                 {
                                                                         for (int i = 0; i < stringArray.Length; i++)
@@ -122,7 +125,7 @@ public class WmiHelper
                 }
                 else if (a != null && b != null)
                 {
-                        if (a.IsSubclassOf(b) | b.IsSubclassOf(a) | a.BaseType == b.BaseType)
+                        if (a.IsSubclassOf(b) | b.IsSubclassOf(a) | (a.BaseType == b.BaseType && a.BaseType != null && a.BaseType != typeof(object)))
                         {
                                 return true;
                         }

@@ -185,6 +185,7 @@ public class Sftp_class
 		if (sftp.LastMethodSuccess != true) {
 			log.writeMultiLine(sftp.LastErrorText, LogType.Error);
 			log.write("Error: getEntries() ReadDir", LogType.Error);
+			sftp.CloseHandle(handle);
 			return files;
 		}
 
@@ -239,7 +240,7 @@ public class Sftp_class
 			}
 
 			if (!isFileInList(entries, dest)) {
-				return path + "/" + dest;
+				return (path.Length > 0 ? path + "/" : "") + dest;
 			}
 
 			i++;
@@ -293,6 +294,7 @@ public class Sftp_class
 		success = sftp.WriteFileBytes(outputHandle, buffer);
 		if (!success) {
 			log.writeMultiLine(sftp.LastErrorText, LogType.Error);
+			closeHandle(outputHandle);
 			return false;
 		}
 
@@ -315,6 +317,7 @@ public class Sftp_class
 		success = sftp.UploadFile(outputHandle, src);
 		if (!success) {
 			log.writeMultiLine(sftp.LastErrorText, LogType.Error);
+			closeHandle(outputHandle);
 			return false;
 		}
 
@@ -363,6 +366,7 @@ public class Sftp_class
 		sftp.Disconnect();
 
 		if (sftp is IDisposable) sftp.Dispose();
+		if (single == this) single = null;
 	}
 
 	protected bool closeHandle(string handle)

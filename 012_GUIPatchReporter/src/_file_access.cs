@@ -43,7 +43,7 @@ class _file_access
                 if(!line.StartsWith("#") && line.StartsWith(key))
                 {
                     char[] splitter = { 'ÿ', '=' };
-                    string[] k = line.Split(splitter);
+                    string[] k = line.Split(splitter, 2);
                     r.Close();
                     return k[1];
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using System.Drawing;
 using System.Windows.Forms;
@@ -445,6 +446,7 @@ public class _wbem_hp
                 log.write("SystemCreationClassName: " + systemCreationClassName ,Color.Blue);
                 log.write("SystemName: " + systemName, Color.Blue);
 
+                this.result = res.Where((value, index) => index % Properties.Length < Properties.Length - 2).ToArray();
                 Array.Resize(ref Properties, Properties.Length - 2);
                 this.StatusPrint("RaidCtrl");
                 int[] Trigger = {1};

@@ -252,7 +252,8 @@ public class mailQ_class
             }
 
             Chilkat.Email email = new Chilkat.Email();
-            email.LoadEml(file);
+            if (!email.LoadEml(file))
+                return null;
 
             return email;
         }
@@ -311,7 +312,7 @@ public class mailQ_class
             
             _FileItem fi = FileManagement.GetFilesystemEntries(QueueFolder, false, false);
 
-            files = fi.files;
+            files = fi.files.FindAll(file => Path.GetFileName(file).ToLower().StartsWith("mailq") && file.ToLower().EndsWith(".eml"));
 
             if (files.Count <= leaveMaxFiles)
             {

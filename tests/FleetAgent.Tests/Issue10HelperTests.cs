@@ -128,12 +128,13 @@ public class Issue10HelperTests
     public void FileAccessReadsIniValuesFilesAndPaths()
     {
         string file = Path.Combine(TestEnv.NewFolder("fa"), "settings.ini");
-        File.WriteAllText(file, "#port=1\nport=2\nhost=ship\n");
+        File.WriteAllText(file, "#port=1\nport=2\nhost=ship\npass=c2hpcA==\n");
         _file_access access = _file_access.getInstance();
         Assert.Equal("2", access.GetIni("port", file));
         Assert.Equal("", access.GetIni("missing", file));
-        Assert.Equal("#port=1\nport=2\nhost=ship\n", access.file2string(file));
-        Assert.Equal(25, _file_access.getFileSize(file));
+        Assert.Equal("c2hpcA==", access.GetIni("pass", file));
+        Assert.Equal("#port=1\nport=2\nhost=ship\npass=c2hpcA==\n", access.file2string(file));
+        Assert.Equal(39, _file_access.getFileSize(file));
         Assert.Equal(@"C:\data\", access.getPathFromFile("C:/data/log.txt"));
         Assert.Equal("log.txt", access.StripPath(@"C:\data\log.txt"));
     }

@@ -40,7 +40,11 @@ public class Issue3ModuleTests
 
         string log = TestEnv.Schedule("FleetAgentModuleAntivirus");
         Assert.Contains("FleetAgentModuleAntivirus: SUCCESS", log);
-        Assert.Contains("Gen::AvClient=Windows Defender|" + 0x061100 + "|report.exe|" + ManagementDateTimeConverter.ToDmtfDateTime(defenderDate) + "|0", log);
+        string defender = "Windows Defender|" + 0x061100 + "|report.exe|" + ManagementDateTimeConverter.ToDmtfDateTime(defenderDate) + "|0";
+        Assert.Contains("Gen::AvClient=" + defender, log);
+        object readBack = Activator.CreateInstance(TestEnv.PluginType("FleetAgentModuleAntivirus", "avModel"));
+        Assert.True((bool)readBack.GetType().GetMethod("fromString").Invoke(readBack, new object[] { defender }));
+        Assert.Equal(defender, readBack.ToString());
         Assert.Contains("Gen::AvClient=Sophos Anti-Virus|" + 0x051000 + "|report.exe|" + ManagementDateTimeConverter.ToDmtfDateTime(vdlDate) + "|0", log);
         Assert.DoesNotContain("Old AV", log);
         Assert.Contains("AV::Sophos=10.8.4.227|3.79.0|333.7.0|05 Mar 2016|2026-12-01T10:00:00", log);
@@ -112,6 +116,9 @@ public class Issue3ModuleTests
         string log = TestEnv.Schedule("FleetAgentModuleSkyfile");
         Assert.Contains("FleetAgentModuleSkyfile: SUCCESS, triggerMail=True", log);
         Assert.Contains("Skyfile=5.2.1|8.20.1", log);
+
+        TestEnv.VersionedFile(Path.Combine(skyfile, "AUTOSYNC.EXE"), "8.20.1.2");
+        Assert.Contains("Skyfile=5.2.1|8.20.1b", TestEnv.Schedule("FleetAgentModuleSkyfile"));
     }
 
     [Fact]

@@ -76,6 +76,8 @@ public class Issue4LorsatecTests : IClassFixture<SnmpAgent>
         foreach (string prefix in new[] { "Tmp=", "memCtrl=", "memMod=", "Fan=", "Cache=", "ILO=", "BIOS=" })
             Assert.Contains("HP::SNMP::" + prefix, first);
         Assert.Contains("Lorsatec: NO_NEW_DATA", TestEnv.Schedule(module));
+        string ilo = System.Text.RegularExpressions.Regex.Match(first, @"HP::SNMP::ILO=(\S+)").Groups[1].Value;
+        Assert.Equal(ilo, Activator.CreateInstance(TestEnv.PluginType(module, "ILO"), ilo).ToString());
 
         agent.Serve(server(2, 572325, secondDiskStatus: 3));
         Assert.Contains("Lorsatec: NO_NEW_DATA", TestEnv.Schedule(module));

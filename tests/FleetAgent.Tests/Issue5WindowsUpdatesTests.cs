@@ -51,6 +51,18 @@ public class Issue5WindowsUpdatesTests
     }
 
     [Fact]
+    public void TheWmiHelperTakesOnlyRelatedTypesAsCompatible()
+    {
+        Type helper = TestEnv.PluginType("FleetAgentModuleWindowsUpdates", "WmiHelper");
+        object wmi = Activator.CreateInstance(helper);
+        Func<Type, Type, bool> compatible = (a, b) => (bool)helper.GetMethod("TypeCompare").Invoke(wmi, new object[] { a, b });
+        Assert.True(compatible(typeof(ArgumentNullException), typeof(ArgumentException)));
+        Assert.True(compatible(typeof(ArgumentException), typeof(InvalidOperationException)));
+        Assert.False(compatible(typeof(string), typeof(Uri)));
+        Assert.False(compatible(typeof(IDisposable), typeof(IComparable)));
+    }
+
+    [Fact]
     public void AnEmptyHistoryReportsNoNewData()
     {
         hotFixes();

@@ -85,7 +85,7 @@ public class Issue6ConfigurationTests
         Assert.Contains("Customer name is missing.", window.config.invalidMetadata);
         Assert.Contains("IMO must be a 7 digit number.", window.config.invalidMetadata);
         Assert.False(window.IsDisposed);
-        Assert.Equal("91234", saved("IMO"));
+        Assert.Null(saved("IMO"));
         window.Close();
     }
 
@@ -133,6 +133,8 @@ public class Issue6ConfigurationTests
         Assert.Contains("|00:01:00|", task(tasks, "Fleet Agent"));
         Assert.Contains("Exec=\"" + Application.ExecutablePath + "\" /schedule", task(tasks, "Fleet Agent"));
         Assert.Contains("WARNING: Task file missing", _GUIlog.getInstance().getLogDump());
+        Assert.Equal("\"" + Application.ExecutablePath + "\" /updateonly",
+            Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "FleetAgentUpdate", null));
 
         new Configuration().scheduleTaskStart(20000);
         Assert.Contains("|7.00:00:00|", task(tasks, "Fleet Agent"));

@@ -57,6 +57,14 @@ public class Issue7TransferTests : IClassFixture<SftpServer>
         Assert.True(sftp.remove("/upload/a.txt"));
         Assert.False(sftp.fileExists("/upload/a.txt"));
         sftp.disconnect();
+
+        Sftp_class single = Sftp_class.getInstanse();
+        single.disconnect();
+        Sftp_class again = Sftp_class.getInstanse();
+        Assert.NotSame(single, again);
+        again.setAuth(SftpServer.User, SftpServer.Password, "127.0.0.1", server.Port);
+        Assert.True(again.connect());
+        again.disconnect();
     }
 
     [Fact]

@@ -16,7 +16,8 @@ public class Issue8WbemTests
     static void hpServer(string fanHealth)
     {
         TestEnv.Reg(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion", "U30 v2.42");
-        TestEnv.WmiClass(@"root\HPQ", "HP_StorageVolume", "ElementName=Logical Volume 1\nOperationalStatus=2\nDeviceID=LV1\nOSName=C:\nFaultTolerance=4\nSystemCreationClassName=HPSA_ArrayController\nSystemName=PEYHN0ARCA1234");
+        TestEnv.WmiClass(@"root\HPQ", "HP_StorageVolume", "ElementName=Logical Volume 1\nOperationalStatus=2\nDeviceID=LV1\nOSName=C:\nFaultTolerance=4\nSystemCreationClassName=HPSA_ArrayController\nSystemName=PEYHN0ARCA1234",
+            "ElementName=Logical Volume 2\nOperationalStatus=2\nDeviceID=LV2\nOSName=D:\nFaultTolerance=0\nSystemCreationClassName=HPSA_ArrayController\nSystemName=PEYHN0ARCA1234");
         TestEnv.WmiClass(@"root\HPQ", "HPSA_ArrayController",
             "ElementName=Smart Array P408i-a\nName=PEYHN0ARCA1234\nAcceleratorBackupPowerSource=2\nBatteryStatus=1\nCacheHasBattery=True\nCacheOperationalStatus=2\nCacheSerialNumber=PEYHN0ARCA1234\nCacheState=2\nCacheStatus=2",
             "ElementName=Other Controller\nName=OTHER");
@@ -45,10 +46,11 @@ public class Issue8WbemTests
         _wbem_hp first = report();
         Assert.True(first.begin());
         string[] lines = first.ReportLog.Split('\n');
-        Assert.Equal(new[] { "os1", "os2", "os3", "os4", "os5", "RaidCtrl", "RaidCtrlEx", "HD", "HD", "Tmp", "memCtrl", "memMod", "Pwr", "Pwr", "Fan", "Cache", "Cache", "ILO", "BIOS" },
+        Assert.Equal(new[] { "os1", "os2", "os3", "os4", "os5", "RaidCtrl", "RaidCtrl", "RaidCtrlEx", "HD", "HD", "Tmp", "memCtrl", "memMod", "Pwr", "Pwr", "Fan", "Cache", "Cache", "ILO", "BIOS" },
             lines.Where(l => l.Length > 0).Select(l => l.Substring(6, l.IndexOf('=') - 6)));
         Assert.Contains("Hover:os4=11.0.9600", lines);
         Assert.Contains("Hover:RaidCtrl=Logical Volume 1|2|LV1|C:|4", lines);
+        Assert.Contains("Hover:RaidCtrl=Logical Volume 2|2|LV2|D:|0", lines);
         Assert.Contains("Hover:RaidCtrlEx=Smart Array P408i-a|1.98", lines);
         Assert.Contains("Hover:BIOS=U30 v2.42|2|5", lines);
         Assert.Contains("Hover:Fan=Fan 1|5|1", lines);

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.CSharp;
@@ -72,6 +73,50 @@ public class Issue9LoggingTests
     }
 
     [Fact]
+    public void LinesFromSeveralWorkersAtOnceAreAllShown()
+    {
+        _GUIlog log = new _GUIlog();
+        ListView list = listForm(log);
+        Thread[] workers = Enumerable.Range(0, 4).Select(w => new Thread(() => { for (int i = 0; i < 150; i++) log.write("worker " + w + " line " + i); })).ToArray();
+        foreach (Thread worker in workers)
+            worker.Start();
+        foreach (Thread worker in workers)
+            worker.Join();
+        pump(() => list.Items.Count == 600);
+        Assert.Equal(600, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).Distinct().Count());
+    }
+
+    /// <summary>four threads each add one 200 times under the lock; returns how many additions were lost</summary>
+    static int lostUnder(object gate)
+    {
+        MethodInfo wait = gate.GetType().GetMethod("waitForRelease", Type.EmptyTypes), release = gate.GetType().GetMethod("release");
+        int counter = 0;
+        Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                wait.Invoke(gate, null);
+                int seen = counter;
+                Thread.Sleep(0);
+                counter = seen + 1;
+                release.Invoke(gate, null);
+            }
+        })).ToArray();
+        foreach (Thread thread in threads)
+            thread.Start();
+        foreach (Thread thread in threads)
+            thread.Join();
+        return 800 - counter;
+    }
+
+    [Fact]
+    public void ALockLetsOneHolderInAtATime()
+    {
+        Assert.Equal(0, lostUnder(new lock_class()));
+        Assert.Equal(0, lostUnder(Activator.CreateInstance(TestEnv.PluginType("FleetAgentModuleUSBDevices", "lock_class"))));
+    }
+
+    [Fact]
     public void AFloodFromAnotherThreadIsMutedAtAThousandQueuedLines()
     {
         _GUIlog log = new _GUIlog();
@@ -111,6 +156,29 @@ public class Issue9LoggingTests
         Assert.Equal("dark line", dark.Items[0].SubItems[1].Text);
         Assert.Equal(Color.DarkOrange, dark.Items[0].ForeColor);
         dark.Refresh();
+
+        foreach (string plugin in new[] { "FleetAgentModuleCPU", "FleetAgentModuleEventLog" })
+        {
+            ListView other = (ListView)Activator.CreateInstance(TestEnv.PluginType(plugin, "darkList"));
+            other.GetType().GetMethod("EnableCustomPaint").Invoke(other, null);
+            other.Columns.Add("Time");
+            other.Columns.Add("Entry");
+            other.Items.Add("12:00:00").SubItems.Add("dark line");
+            Assert.NotEqual(Color.Red.ToArgb(), subItemPaint(other).ToArgb());
+        }
+        Assert.NotEqual(Color.Red.ToArgb(), subItemPaint(dark).ToArgb());
+    }
+
+    /// <summary>what the list's own paint of its first row's entry cell leaves in the middle of the cell</summary>
+    static Color subItemPaint(ListView list)
+    {
+        using (Bitmap cell = new Bitmap(40, 10))
+        using (Graphics graphics = Graphics.FromImage(cell))
+        {
+            typeof(ListView).GetMethod("OnDrawSubItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new DrawListViewSubItemEventArgs(
+                graphics, new Rectangle(0, 0, 40, 10), list.Items[0], list.Items[0].SubItems[1], 0, 1, list.Columns[1], 0) });
+            return cell.GetPixel(20, 5);
+        }
     }
 
     [Fact]
@@ -170,6 +238,9 @@ public class Issue9LoggingTests
         string file = TestEnv.NewFolder("dump") + @"\dump.txt";
         Assert.True(log.SaveDump(file));
         Assert.EndsWith(" second", File.ReadAllLines(file).Last());
+        string slashed = Path.Combine(TestEnv.NewFolder("dump"), "new", "dump.txt");
+        Assert.True(log.SaveDump(slashed));
+        Assert.EndsWith(" second", File.ReadAllLines(slashed).Last());
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using GUIPatchReporter;
 using Microsoft.Win32;
 using Xunit;
@@ -80,6 +81,14 @@ public static class TestEnv
             File.Copy(Path.Combine(Bin, "plugins", plugin + ".dll"), Path.Combine(folder, plugin + ".dll"));
         }
         return folder;
+    }
+
+    /// <summary>
+    /// a class of the plug-in as the host loads it
+    /// </summary>
+    public static Type PluginType(string plugin, string name)
+    {
+        return Assembly.LoadFrom(Path.Combine(PluginFolder(plugin), plugin + ".dll")).GetType(name, true);
     }
 
     /// <summary>

@@ -171,7 +171,11 @@ namespace FleetAgentModule
 
             bool hashEqual = currentHash.Equals(newHash);
             if (hashEqual)
+            {
+                if (counter > 0)
+                    writeHashToRegistry(currentHash);
                 return false;
+            }
             else if (counter >= hysteresis)
             {
                 log("Hysteresis counter maxed: " + counter);

@@ -121,7 +121,7 @@ namespace FleetAgentModule.LoadableModule
                     {
                         for (int i = 0; i < entries.Length; i++)
                         {
-                            if (entries[i].Contains("Win32_LogonSession.LogonId=\"" + s))
+                            if (entries[i].Contains("Win32_LogonSession.LogonId=\"" + s + "\""))
                             {
                                 try
                                 {
@@ -181,7 +181,7 @@ namespace FleetAgentModule.LoadableModule
         {
             foreach (string myuser in users)
             {
-                if (myuser.ToLower().Contains(user.ToLower()))
+                if (myuser.ToLower().Equals(user.ToLower()))
                 {
                     return;
                 }

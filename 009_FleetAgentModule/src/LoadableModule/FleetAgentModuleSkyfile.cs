@@ -77,7 +77,7 @@ namespace FleetAgentModule.LoadableModule
             string versionFile = System.IO.Path.Combine(noadPath, @"Version.txt");
             if (System.IO.File.Exists(versionFile))
             {
-                System.IO.StreamReader version = new System.IO.StreamReader(versionFile);
+                using System.IO.StreamReader version = new System.IO.StreamReader(versionFile);
                 versions.NOAD = version.ReadLine();
                 foundVersion2 = true;
             }
@@ -90,7 +90,7 @@ namespace FleetAgentModule.LoadableModule
                 
                 string version;
                 version = autosyncVersionInfo.FileMajorPart + "." + autosyncVersionInfo.FileMinorPart + "." + autosyncVersionInfo.FileBuildPart;
-                if (autosyncVersionInfo.FilePrivatePart > 0) { version += (autosyncVersionInfo.FilePrivatePart + 96); }
+                if (autosyncVersionInfo.FilePrivatePart > 0) { version += (char)(autosyncVersionInfo.FilePrivatePart + 96); }
 
                 versions.mail = version;
             } else if(foundVersion2 == false) {

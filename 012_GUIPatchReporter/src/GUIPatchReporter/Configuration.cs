@@ -261,6 +261,7 @@ namespace GUIPatchReporter
             if (!Module1.ns(this.exeFile))
             {
                 log.write("WARNING: Task file missing: " + this.exeFile + ", Changing to current exe file", LogType.Error);
+                this.exeFile = System.Windows.Forms.Application.ExecutablePath;
                 this.task.exeFile = "\"" + System.Windows.Forms.Application.ExecutablePath + "\"";
             }
             else
@@ -355,7 +356,7 @@ namespace GUIPatchReporter
         {
             bool r = update();
 
-            config.save();
+            if (r) config.save();
 
             if (r) Close();        
         }

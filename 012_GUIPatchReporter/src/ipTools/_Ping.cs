@@ -15,6 +15,7 @@ namespace ipTools {
 		protected PingReply reply;
 		protected int SendCount;
 		protected string host;
+		protected object call;
 		
 		public  _Ping() {
 			log = _GUIlog.getInstance();
@@ -32,6 +33,7 @@ namespace ipTools {
 				success = false;
 				abort = false;
 				fails = 0;
+				call = new object();
 				
 				//si creo un solo hilo para envar múltiples pings rápidos la respuesta del último ping no llega nunca. 
 				//Tal parece que usar diferentes hilos es la solución.
@@ -47,7 +49,7 @@ namespace ipTools {
 					PingOptions UnOption = new PingOptions(64, true);
 					
 					try {
-						pinger.SendAsync(host, 12000, UnByteArray, UnOption);
+						pinger.SendAsync(host, 12000, UnByteArray, UnOption, call);
 					}catch(Exception s) {
 						log.write(String.Concat("Error sending ping: ", s.ToString()));
 						return false;
@@ -110,6 +112,9 @@ namespace ipTools {
 		}
 		
 		protected void PingCompletedCallback(object __unnamed000, PingCompletedEventArgs e) {
+			((Ping)__unnamed000).Dispose();
+			if (e.UserState != call)
+				return;
 			if (e.Cancelled)
 			{
 				log.write("Ping canceled.");

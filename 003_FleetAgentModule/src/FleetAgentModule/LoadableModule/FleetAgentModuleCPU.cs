@@ -81,7 +81,7 @@ namespace FleetAgentModule.LoadableModule
 
 		private int getCPUload()
 		{
-			PerformanceCounter performanceCounter = new PerformanceCounter("Processor", "% Idle Time", "_Total");
+			using PerformanceCounter performanceCounter = new PerformanceCounter("Processor", "% Idle Time", "_Total");
 			performanceCounter.NextValue();
 			float[] array = new float[10];
 			int num = 0;
@@ -156,7 +156,7 @@ namespace FleetAgentModule.LoadableModule
 				{
 					int num3 = this.moduleReg.ReadW(value, -1);
 					cpuload.load = num3;
-					bool flag2 = num3 > 0 && num3 <= 100;
+					bool flag2 = num3 >= 0 && num3 <= 100;
 					if (flag2)
 					{
 						this.CPUloads.Add(cpuload);

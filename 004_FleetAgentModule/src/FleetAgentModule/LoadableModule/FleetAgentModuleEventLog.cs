@@ -98,7 +98,7 @@ namespace FleetAgentModule.LoadableModule
          List<EventLogData> list = new List<EventLogData>();
          DateTime utcNow = DateTime.Now;
           
-         EventLog eventLog = new EventLog(logName);
+         using EventLog eventLog = new EventLog(logName);
          for (int i = eventLog.Entries.Count - 1; i >= 0; i--)
          {
             EventLogEntry eve = eventLog.Entries[i];

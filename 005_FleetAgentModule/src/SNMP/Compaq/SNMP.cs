@@ -162,7 +162,7 @@ namespace SNMP.Compaq
 
 		public static string displayName = "1.3.6.1.4.1.232.11.2.14.1.1.4";
 
-		public static string version = "1.3.6.1.4.1.232.6.2.6.8.1.5";
+		public static string version = "1.3.6.1.4.1.232.11.2.14.1.1.5";
 
 		public static string location = "1.3.6.1.4.1.232.11.2.14.1.1.6";
 

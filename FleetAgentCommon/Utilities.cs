@@ -30,7 +30,7 @@ namespace FleetAgentCommon
             return ManagementDateTimeConverter.ToDateTime(dmtf);
         }
 
-        public static string ToIso8301(ValueType date)
+        public static string ToIso8601(ValueType date)
         {
             return ((DateTime)date).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
         }

@@ -58,7 +58,7 @@ public class Sophos_class
 		}
 
 		try {
-			string tm = Utilities.ToIso8301(lastUpdateDate);
+			string tm = Utilities.ToIso8601(lastUpdateDate);
 			string sep = "|";
 			return
 				"AV::Sophos=" + SophosAntivirus.text4 + sep +

@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using System.Runtime.InteropServices;
 
 public class WmiQuery {
 	private _GUIlog log;
@@ -18,8 +17,7 @@ public class WmiQuery {
 		Delimiter = ";";
 	}
 
-	[return: MarshalAs(UnmanagedType.Bool)]
-	public bool query(string root, string query, string[] Properties, ref string[] result, [MarshalAs(UnmanagedType.Bool)]bool verbose) {
+	public bool query(string root, string query, string[] Properties, ref string[] result, bool verbose) {
 		ManagementObjectSearcher searcher = null;
 
 		bool boolRet = true;
@@ -100,18 +98,15 @@ public class WmiQuery {
 		return boolRet;
 	}
 
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public bool query(string query, string Property, ref string[] result) {
 		string[] p = new string[1];
 		p[0] = Property;
 		return this.query(defaultNamespace, query, p, ref result, true);
 	}
 
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public bool query(string query, string[] Properties, ref string[] result) {
 		return this.query(defaultNamespace, query, Properties, ref result, true);
 	}
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public bool TypeCompare(Type a, Type b) {
 		if (a == b) {
 			return true;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Diagnostics;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 public class _Version
 {
@@ -43,7 +42,6 @@ public class _Version
 
 
 	public bool isNull {
-		[return: MarshalAs(UnmanagedType.Bool)]
 		get {
 			if (this.major == 0 && this.minor == 0 && this.build == 0) {
 				return true;
@@ -79,7 +77,6 @@ public class _Version
 		var tmp = Application.ProductVersion;
 		DecodeString(tmp);
 	}
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public bool getFileVersion(string file) {
 		if (!File.Exists(file)) {
 			return false;
@@ -114,12 +111,10 @@ public class _Version
 	}
 
 	//if xVer is higher then true
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public static bool operator <(_Version v, _Version xver) {
 		return xver > v;
 	}
 
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public static bool operator >(_Version v, _Version xver) {
 		if (v.major > xver.major) {
 			return true;
@@ -132,20 +127,16 @@ public class _Version
 		}
 		return false;
 	}
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public static bool operator <=(_Version v, _Version xver) {
-		return xver >= v; ;
+		return xver >= v;
 	}
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public static bool operator >=(_Version v, _Version xver) {
 		return v == xver || v > xver;
 	}
 
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public static bool operator ==(_Version v, _Version xver) {
 		return v.major == xver.major && v.minor == xver.minor && v.build == xver.build;
 	}
-	[return: MarshalAs(UnmanagedType.Bool)]
 	public static bool operator !=(_Version v, _Version xver) {
 		return !(v == xver);
 	}

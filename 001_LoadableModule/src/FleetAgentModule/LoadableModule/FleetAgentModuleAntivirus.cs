@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Runtime.InteropServices;
 using System.Management;
 using System.Security.Cryptography;
 
@@ -119,7 +118,6 @@ namespace FleetAgentModule.LoadableModule {
 		}
 
 
-		[return: MarshalAs(UnmanagedType.Bool)]
 		protected bool decodeState() {
 			reportAll = true;
 			foreach (avModel av in antivirusPrograms) {
@@ -148,15 +146,12 @@ namespace FleetAgentModule.LoadableModule {
 			return false;
 		}
 
-		[return: MarshalAs(UnmanagedType.Bool)]
 		protected bool updateDefender() {
 			string[] result = null;
 			reportAll = true;
-			avModel av;
-			foreach (avModel av2 in antivirusPrograms) {
+			foreach (avModel av in antivirusPrograms) {
 				try {
 
-					av = av2;
 					if (av.displayName.Equals("Windows Defender")) {
 						string nspace = @"\\localhost\root\microsoft\windows\defender";
 						string[] fields = new string[] { "NISEnabled", "NISSignatureLastUpdated", "NISSignatureVersion" };
@@ -170,21 +165,19 @@ namespace FleetAgentModule.LoadableModule {
 					}
 				} catch (Exception ex) {
 					log.write("Error: updateDefender() ex: " + ex.Message, LogType.Error);
-					av2.report = true;
+					av.report = true;
 				}
 			}
 			return false;
 		}
 		protected bool updateSophos() {
-			avModel av;
 			if (!sophos.isDetected) {
 				return false;
 			}
 
-			foreach (avModel av2 in antivirusPrograms) {
+			foreach (avModel av in antivirusPrograms) {
 
 				try {
-					av = av2;
 					if (av.displayName.Contains("Sophos Anti-Virus")) {
 						av.time = sophos.lastUpdateDate;
 						av.timestamp = null;
@@ -192,7 +185,7 @@ namespace FleetAgentModule.LoadableModule {
 					}
 				} catch (Exception ex) {
 					log.write("Error: updateDefender() ex: " + ex.Message, LogType.Error);
-					av2.report = true;
+					av.report = true;
 				}
 			}
 			return false;

@@ -22,10 +22,9 @@ class Win32Console {
         IntPtr stdHandle = new IntPtr(Module1.GetStdHandle(STD_OUTPUT_HANDLE));
         FileStream fileStream = new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle(stdHandle, true), FileAccess.Write);
         Encoding encoding = System.Text.Encoding.GetEncoding(437);
-        StreamWriter standardOutput = new StreamWriter(fileStream, encoding);
-        this.standardOutput = standardOutput;
+        standardOutput = new StreamWriter(fileStream, encoding);
         standardOutput.AutoFlush = true;
-        Console.SetOut(this.standardOutput);
+        Console.SetOut(standardOutput);
         Console.Title = "New Console";
     }
     

@@ -43,15 +43,15 @@ public partial class _Registry {
     }
 
     public string[] ListFolders() {
-        RegistryKey regVigem = null;
+        RegistryKey regKey = null;
         String[] regNames = new String[0];
         Exception exc = null;
         try {
             //Search
             if (this.userRoot == "HKEY_CURRENT_USER") {
-                regVigem = Registry.CurrentUser.OpenSubKey(subKey);
+                regKey = Registry.CurrentUser.OpenSubKey(subKey);
             } else if (this.userRoot == "HKEY_LOCAL_MACHINE") {
-                regVigem = Registry.LocalMachine.OpenSubKey(subKey);
+                regKey = Registry.LocalMachine.OpenSubKey(subKey);
             }
         } catch (Exception e) {
             exc = e;
@@ -59,9 +59,9 @@ public partial class _Registry {
             return regNames;
         }
 
-        if (regVigem != null) {
-            regNames = regVigem.GetSubKeyNames();
-            regVigem.Close();
+        if (regKey != null) {
+            regNames = regKey.GetSubKeyNames();
+            regKey.Close();
         }
 
         return regNames;
@@ -132,19 +132,19 @@ public partial class _Registry {
     #endregion
     #region enum functions
     public string[] ListKeys() {
-        RegistryKey regVigem = null;
+        RegistryKey regKey = null;
         String[] regNames = new String[0];
         Exception exc = null;
         try {
             //Search
             if (this.userRoot == "HKEY_CURRENT_USER") {
-                regVigem = Registry.CurrentUser.OpenSubKey(subKey);
+                regKey = Registry.CurrentUser.OpenSubKey(subKey);
             } else if (this.userRoot == "HKEY_LOCAL_MACHINE") {
-                regVigem = Registry.LocalMachine.OpenSubKey(subKey);
+                regKey = Registry.LocalMachine.OpenSubKey(subKey);
             } else if (this.userRoot == "HKEY_USERS") {
-                regVigem = Registry.Users.OpenSubKey(subKey);
+                regKey = Registry.Users.OpenSubKey(subKey);
             } else {
-                regVigem = Registry.ClassesRoot.OpenSubKey(subKey);
+                regKey = Registry.ClassesRoot.OpenSubKey(subKey);
             }
         } catch (Exception e) {
             exc = e;
@@ -152,9 +152,9 @@ public partial class _Registry {
             return regNames;
         }
 
-        if (regVigem != null) {
-            regNames = regVigem.GetValueNames();
-            regVigem.Close();
+        if (regKey != null) {
+            regNames = regKey.GetValueNames();
+            regKey.Close();
         }
 
         return regNames;

@@ -92,7 +92,6 @@ class darkList : ListView {
         }
 
         protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e) {
-            System.Drawing.Rectangle rec = e.Bounds;
             e.DrawDefault = true;
         }
 
@@ -112,7 +111,7 @@ class darkList : ListView {
                         ColorBlend cB = new ColorBlend(ColumnsBackgroundColors.Length);
 
                         for (int i = 0; i < ColumnsBackgroundColors.Length; i++) {
-                            float f = (float)i / (float)(ColumnsBackgroundColors.Length - 1);
+                            float f = (float)i / (ColumnsBackgroundColors.Length - 1);
                             cB.Positions[i] = f;
                         }
 

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 public enum LogType
 {
 	Warning = 4,

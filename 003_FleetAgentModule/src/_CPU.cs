@@ -1,7 +1,5 @@
 using System;
 using System.Management;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 
 public class CPUload
 {
@@ -10,7 +8,6 @@ public class CPUload
 		this.relevant = false;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool setTime(string dmtf)
 	{
 		bool result;
@@ -78,8 +75,7 @@ public class CPULoadData
 		{
 			'|'
 		});
-		bool flag = array.Length >= 4;
-		if (flag)
+		if (array.Length >= 4)
 		{
 			this.current = Module1.parseIntOrDefault(array[0], 0);
 			this.hourAverage = Module1.parseIntOrDefault(array[1], 0);

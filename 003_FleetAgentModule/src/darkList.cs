@@ -1,14 +1,13 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 internal class darkList : ListView
 {
 	public darkList(ListView listView1)
 	{
-		bool flag = false;
+		bool success = false;
 		try
 		{
 			Control parent = listView1.Parent;
@@ -21,11 +20,11 @@ internal class darkList : ListView
 			this.TabIndex = listView1.TabIndex;
 			parent.Controls.Add(this);
 			this.init();
-			flag = true;
+			success = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!success)
 			{
 				base.Dispose(true);
 			}
@@ -34,15 +33,15 @@ internal class darkList : ListView
 
 	public darkList()
 	{
-		bool flag = false;
+		bool success = false;
 		try
 		{
 			this.init();
-			flag = true;
+			success = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!success)
 			{
 				base.Dispose(true);
 			}
@@ -58,8 +57,7 @@ internal class darkList : ListView
 	public void EnableCustomPaint()
 	{
 		base.BackColor = this.DefaultBackground;
-		bool flag = !this.enabledCustomPaint;
-		if (flag)
+		if (!this.enabledCustomPaint)
 		{
 			this.OwnerDraw = true;
 			this.DrawItem += this.listView_DrawItem;
@@ -89,7 +87,6 @@ internal class darkList : ListView
 
 	protected void View_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
 	{
-		Rectangle bounds = e.Bounds;
 		e.DrawDefault = true;
 	}
 
@@ -104,16 +101,13 @@ internal class darkList : ListView
 		e.Graphics.InterpolationMode = InterpolationMode.Bilinear;
 		if (this.ColumnsBackgroundColors != null)
 		{
-			Color black = Color.Black;
-			Color black2 = Color.Black;
-			using LinearGradientBrush linearGradientBrush = new LinearGradientBrush(e.Bounds, black2, black, 90.0f);
+			using LinearGradientBrush linearGradientBrush = new LinearGradientBrush(e.Bounds, Color.Black, Color.Black, 90.0f);
 			ColorBlend colorBlend = new ColorBlend(this.ColumnsBackgroundColors.Length);
-			int arg_5E_0 = 0;
-			int num = this.ColumnsBackgroundColors.Length - 1;
-			for (int i = arg_5E_0; i <= num; i++)
+			int last = this.ColumnsBackgroundColors.Length - 1;
+			for (int i = 0; i <= last; i++)
 			{
-				float num2 = (float)i / (float)num;
-				colorBlend.Positions[i] = num2;
+				float position = (float)i / (float)last;
+				colorBlend.Positions[i] = position;
 			}
 			colorBlend.Colors = this.ColumnsBackgroundColors;
 			linearGradientBrush.InterpolationColors = colorBlend;
@@ -131,27 +125,19 @@ internal class darkList : ListView
 		bounds.X += 5;
 		RectangleF layoutRectangle = bounds;
 		e.Graphics.DrawString(e.Header.Text, e.Font, textBrush, layoutRectangle, stringFormat);
-		Rectangle bounds2 = e.Bounds;
-		if (bounds2.X > 0)
+		if (e.Bounds.X > 0)
 		{
-			Rectangle bounds3 = e.Bounds;
-			Rectangle bounds4 = e.Bounds;
-			Point point = new Point(bounds4.X, bounds3.Y);
-			Rectangle bounds5 = e.Bounds;
-			Rectangle bounds6 = e.Bounds;
-			Point point2 = new Point(bounds6.X, bounds5.Height);
+			Point point = new Point(e.Bounds.X, e.Bounds.Y);
+			Point point2 = new Point(e.Bounds.X, e.Bounds.Height);
 			using Pen pen = new Pen(this.GridLinesColor);
 			e.Graphics.DrawLine(pen, point, point2);
 		}
 		if (this.enableColumnCurve)
 		{
 			using SolidBrush brush = new SolidBrush(Color.FromArgb(25, 255, 255, 255));
-			Rectangle bounds7 = e.Bounds;
-			Rectangle bounds8 = e.Bounds;
-			int num3 = bounds7.Width - 20;
 			Point[] points = new Point[]
 			{
-				new Point(bounds8.X + num3, 0),
+				new Point(e.Bounds.X + e.Bounds.Width - 20, 0),
 				new Point(e.Bounds.Width + e.Bounds.X + 20, -20),
 				new Point(e.Bounds.X + e.Bounds.Width, e.Bounds.Height),
 				new Point(e.Bounds.X + e.Bounds.Width - 20, e.Bounds.Height + 20),
@@ -164,75 +150,65 @@ internal class darkList : ListView
 
 	protected override void WndProc(ref Message m)
 	{
-		bool flag = m.Msg == 522;
-		if (flag)
+		if (m.Msg == 522)
 		{
 			this.scrollDown = ((int)m.WParam.ToInt64() < 0);
 		}
-		bool flag2 = m.Msg == 277;
-		if (flag2)
+		if (m.Msg == 277)
 		{
-			int num = m.WParam.ToInt32() >> 16;
-			this.scrollDown = (num > this.lastScroll);
-			this.lastScroll = num;
+			int position = m.WParam.ToInt32() >> 16;
+			this.scrollDown = (position > this.lastScroll);
+			this.lastScroll = position;
 		}
 		base.WndProc(ref m);
-		bool flag3 = m.Msg == 15 && this.GridLines && this.Items.Count > 0 && base.View == View.Details;
-		if (flag3)
+		if (m.Msg == 15 && this.GridLines && this.Items.Count > 0 && base.View == View.Details)
 		{
 			using Graphics graphics = this.CreateGraphics();
 			using Pen pen = new Pen(this.GridLinesColor);
-			int num2 = -Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
+			int x = -Module1.GetScrollPos((int)m.HWnd.ToInt64(), 0);
 			try
 			{
-				int num3 = 0;
-				int num4 = this.Columns.Count - 1;
-				int i;
 				Point point;
 				Point point2;
-				int num5;
-				int j;
-				for (i = num3; i <= num4; i++)
+				int height;
+				int y;
+				for (int i = 0; i < this.Columns.Count; i++)
 				{
-					num2 += this.Columns[i].Width;
-					point = new Point(num2, this.ClientSize.Height);
-					point2 = new Point(num2, 0);
+					x += this.Columns[i].Width;
+					point = new Point(x, this.ClientSize.Height);
+					point2 = new Point(x, 0);
 					graphics.DrawLine(pen, point2, point);
 				}
-				bool flag4 = this.Items[0] == null;
-				if (!flag4)
+				if (this.Items[0] != null)
 				{
 					this.firstRowLine = this.Items[0].Bounds.Bottom - 1;
 					this.lastRowLine = this.Height - this.Items[0].Bounds.Y;
-					num5 = this.Items[0].Bounds.Height;
-					this.rowHeight = num5;
-					bool flag5 = this.scrollDown;
-					if (flag5)
+					height = this.Items[0].Bounds.Height;
+					this.rowHeight = height;
+					if (this.scrollDown)
 					{
-						j = this.lastRowLine / num5 * num5 + this.firstRowLine;
+						y = this.lastRowLine / height * height + this.firstRowLine;
 					}
 					else
 					{
-						j = this.firstRowLine;
+						y = this.firstRowLine;
 					}
-					while (flag5 ? (j >= this.firstRowLine) : (j < this.lastRowLine))
+					while (this.scrollDown ? (y >= this.firstRowLine) : (y < this.lastRowLine))
 					{
-						bool flag6 = j == -1;
-						if (flag6)
+						if (y == -1)
 						{
 							break;
 						}
-						point = new Point(this.ClientSize.Width, j);
-						point2 = new Point(0, j);
+						point = new Point(this.ClientSize.Width, y);
+						point2 = new Point(0, y);
 						graphics.DrawLine(pen, point2, point);
-						flag5 = this.scrollDown;
-						if (flag5)
+						if (this.scrollDown)
 						{
-							j = -this.rowHeight + j;
+							y = -this.rowHeight + y;
 						}
 						else
 						{
-							j = this.rowHeight + j;
+							y = this.rowHeight + y;
 						}
 					}
 				}

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 
 namespace FleetAgentModule
 {
@@ -11,12 +9,7 @@ namespace FleetAgentModule
 		public FleetAgentModuleMetaData()
 		{
 			FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-			this.version = string.Concat(new object[]
-			{
-				string.Concat(versionInfo.FileMajorPart) + ".",
-				versionInfo.FileMinorPart,
-				"."
-			}) + versionInfo.FileBuildPart;
+			this.version = versionInfo.FileMajorPart + "." + versionInfo.FileMinorPart + "." + versionInfo.FileBuildPart;
 		}
 
 		public override string ToString()
@@ -50,20 +43,17 @@ namespace FleetAgentModule
 
 		protected void log(string text)
 		{
-			bool flag = this.logging != null;
-			if (flag)
+			if (this.logging != null)
 			{
 				this.logging(text);
 			}
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		protected bool writeHashToRegistry(string hashedData)
 		{
 			return this.moduleReg.Write(this.dataHashKey, hashedData);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		protected bool checkIfDataChanged(string newHash)
 		{
 			string value = this.moduleReg.Read(this.dataHashKey);
@@ -79,7 +69,7 @@ namespace FleetAgentModule
 			return result;
 		}
 
-		public abstract ExecutionResult run([MarshalAs(UnmanagedType.U1)] bool force);
+		public abstract ExecutionResult run(bool force);
 
 		public AFleetAgentModule.LogMessage logging;
 

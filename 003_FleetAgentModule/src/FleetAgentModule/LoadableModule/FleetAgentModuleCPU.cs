@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Management;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using FleetAgentModule;
 
 namespace FleetAgentModule.LoadableModule
@@ -20,12 +18,11 @@ namespace FleetAgentModule.LoadableModule
 			this.alwaysInclude = true;
 		}
 
-		public override ExecutionResult run([MarshalAs(UnmanagedType.U1)] bool force)
+		public override ExecutionResult run(bool force)
 		{
-			bool flag = this.logging != null;
-			if (flag)
+			if (this.logging != null)
 			{
-				this.logging.Invoke(this.metadata.ToString() + " started.");
+				this.logging(this.metadata.ToString() + " started.");
 			}
 			CPULoadData cpuloadData = new CPULoadData();
 			cpuloadData.current = this.getCPUload();
@@ -48,23 +45,22 @@ namespace FleetAgentModule.LoadableModule
 			return this.executionResult;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool getCpuFlip(int load)
 		{
 			string subKey = this.moduleReg.subKey;
 			this.moduleReg.reset();
-			int num = this.moduleReg.ReadW("cpuOverflow", 0);
+			int oldOverflow = this.moduleReg.ReadW("cpuOverflow", 0);
 			bool result;
-			int num2;
+			int overflow;
 			if (load > 95)
 			{
-				num2 = 1;
+				overflow = 1;
 			}
 			else
 			{
 				if (load < 80)
 				{
-					num2 = 0;
+					overflow = 0;
 				}
 				else
 				{
@@ -73,9 +69,9 @@ namespace FleetAgentModule.LoadableModule
 					return result;
 				}
 			}
-			this.moduleReg.WriteW("cpuOverflow", num2);
+			this.moduleReg.WriteW("cpuOverflow", overflow);
 			this.moduleReg.subKey = subKey;
-			result = (num != num2);
+			result = (oldOverflow != overflow);
 			return result;
 		}
 
@@ -83,50 +79,46 @@ namespace FleetAgentModule.LoadableModule
 		{
 			using PerformanceCounter performanceCounter = new PerformanceCounter("Processor", "% Idle Time", "_Total");
 			performanceCounter.NextValue();
-			float[] array = new float[10];
-			int num = 0;
-			int num2 = 0;
+			float[] loads = new float[10];
+			int fullLoads = 0;
+			int reading = 0;
 			do
 			{
 				Module1.Sleep(100u);
-				float num3 = (float)(100.0 - (float)Math.Round((double)performanceCounter.NextValue(), 2));
-				bool flag = (double)num3 < 0.0;
-				if (flag)
+				float load = (float)(100.0 - (float)Math.Round((double)performanceCounter.NextValue(), 2));
+				if (load < 0.0)
 				{
-					num3 = 0f;
+					load = 0f;
 				}
-				array[num2] = num3;
-				bool flag2 = (double)num3 >= 98.0;
-				if (flag2)
+				loads[reading] = load;
+				if (load >= 98.0)
 				{
-					num++;
+					fullLoads++;
 				}
-				num2++;
+				reading++;
 			}
-			while (num2 <= 9);
-			bool flag3 = num > 2;
+			while (reading <= 9);
 			int result;
-			if (flag3)
+			if (fullLoads > 2)
 			{
 				result = 100;
 			}
 			else
 			{
-				double num4 = 0.0;
-				int num5 = 0;
+				double sum = 0.0;
+				int i = 0;
 				do
 				{
-					num4 = (double)array[num5] + num4;
-					num5++;
+					sum = (double)loads[i] + sum;
+					i++;
 				}
-				while (num5 <= 9);
-				num4 = Math.Round(num4 / 10.0, 0);
-				bool flag4 = num4 < 0.0;
-				if (flag4)
+				while (i <= 9);
+				sum = Math.Round(sum / 10.0, 0);
+				if (sum < 0.0)
 				{
-					num4 = 0.0;
+					sum = 0.0;
 				}
-				result = (int)num4;
+				result = (int)sum;
 			}
 			return result;
 		}
@@ -141,23 +133,18 @@ namespace FleetAgentModule.LoadableModule
 			this.CPUloads.Add(cpuload);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool loadCPUhistory()
 		{
 			string[] array = this.moduleReg.ListKeys();
-			int num = 0;
-			int num2 = array.Length - 1;
-			for (int i = num; i <= num2; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
 				string value = array[i];
 				CPUload cpuload = new CPUload();
-				bool flag = cpuload.setTime(value);
-				if (flag)
+				if (cpuload.setTime(value))
 				{
-					int num3 = this.moduleReg.ReadW(value, -1);
-					cpuload.load = num3;
-					bool flag2 = num3 >= 0 && num3 <= 100;
-					if (flag2)
+					int load = this.moduleReg.ReadW(value, -1);
+					cpuload.load = load;
+					if (load >= 0 && load <= 100)
 					{
 						this.CPUloads.Add(cpuload);
 					}
@@ -168,30 +155,26 @@ namespace FleetAgentModule.LoadableModule
 
 		private int calcAverage(int hours)
 		{
-			DateTime threshold = DateTime.Now.AddMinutes((double)(-(double)hours));
-			int num = 0;
-			int num2 = 0;
-			List<CPUload>.Enumerator enumerator = this.CPUloads.GetEnumerator();
-			while (enumerator.MoveNext())
+			DateTime threshold = DateTime.Now.AddMinutes(-hours);
+			int count = 0;
+			int sum = 0;
+			foreach (CPUload current in this.CPUloads)
 			{
-				CPUload current = enumerator.Current;
-				bool flag = (DateTime)current.time >= threshold;
-				if (flag)
+				if ((DateTime)current.time >= threshold)
 				{
-					num2 += current.load;
-					num++;
+					sum += current.load;
+					count++;
 					current.relevant = true;
 				}
 			}
-			bool flag2 = num == 0;
 			int result;
-			if (flag2)
+			if (count == 0)
 			{
 				result = 0;
 			}
 			else
 			{
-				result = num2 / num;
+				result = sum / count;
 			}
 			return result;
 		}
@@ -199,18 +182,13 @@ namespace FleetAgentModule.LoadableModule
 		private void storeValues()
 		{
 			string[] array = this.moduleReg.ListKeys();
-			int num = 0;
-			int num2 = array.Length - 1;
-			for (int i = num; i <= num2; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
 				this.moduleReg.DeleteValue(array[i]);
 			}
-			List<CPUload>.Enumerator enumerator = this.CPUloads.GetEnumerator();
-			while (enumerator.MoveNext())
+			foreach (CPUload current in this.CPUloads)
 			{
-				CPUload current = enumerator.Current;
-				bool relevant = current.relevant;
-				if (relevant)
+				if (current.relevant)
 				{
 					this.moduleReg.WriteW(current.getTime(), current.load);
 				}

@@ -53,7 +53,6 @@ public partial class _Registry
 	{
 		RegistryKey registryKey = null;
 		string[] array = new string[0];
-		Exception ex = null;
 		string[] result;
 		try
 		{
@@ -71,9 +70,8 @@ public partial class _Registry
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			ex = ex2;
 			this.p_Log = "Error in ListKeys" + ex.Message;
 			result = array;
 			return result;
@@ -92,7 +90,6 @@ public partial class _Registry
 		this.p_subKeyBackup = this.subKey;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool subKey_Restore()
 	{
 		bool result;
@@ -133,45 +130,36 @@ public partial class _Registry
 	public int DeleteKeys(string StartFilter)
 	{
 		string[] array = this.ListKeys();
-		int num = 0;
-		int result;
-		int num2 = 0;
-		int num3 = array.Length - 1;
-		for (int i = num2; i <= num3; i++)
+		int deleted = 0;
+		for (int i = 0; i < array.Length; i++)
 		{
 			string text = array[i];
 			bool flag = text.StartsWith(StartFilter);
 			if (flag)
 			{
 				this.DeleteValue(text);
-				num++;
+				deleted++;
 			}
 		}
-		result = num;
-		return result;
+		return deleted;
 	}
 
 	public int DeleteKeys()
 	{
 		string[] array = this.ListKeys();
-		int num = 0;
-		int result;
-		int num2 = 0;
-		int num3 = array.Length - 1;
-		for (int i = num2; i <= num3; i++)
+		int deleted = 0;
+		for (int i = 0; i < array.Length; i++)
 		{
 			this.DeleteValue(array[i]);
-			num++;
+			deleted++;
 		}
-		result = num;
-		return result;
+		return deleted;
 	}
 
 	public string[] ListKeys()
 	{
 		RegistryKey registryKey = null;
 		string[] array = new string[0];
-		Exception ex = null;
 		string[] result;
 		try
 		{
@@ -201,9 +189,8 @@ public partial class _Registry
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			ex = ex2;
 			this.p_Log = "Error in ListKeys" + ex.Message;
 			result = array;
 			return result;
@@ -217,7 +204,7 @@ public partial class _Registry
 		return array;
 	}
 
-	public string ReadBitCheck(string KeyName, [MarshalAs(UnmanagedType.U1)] bool read32bit)
+	public string ReadBitCheck(string KeyName, bool read32bit)
 	{
 		bool flag = read32bit;
 		string result;
@@ -236,7 +223,6 @@ public partial class _Registry
 	{
 		RegistryKey registryKey = null;
 		byte[] array = null;
-		Exception ex = null;
 		byte[] result;
 		try
 		{
@@ -267,9 +253,8 @@ public partial class _Registry
 			}
 			array = (byte[])registryKey.GetValue(value);
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			ex = ex2;
 			this.p_Log = ex.Message;
 			result = null;
 			return result;
@@ -292,7 +277,6 @@ public partial class _Registry
 		return result;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool KeyExists(string userRoot, string location)
 	{
 		bool flag = userRoot == "HKEY_CURRENT_USER";
@@ -326,7 +310,6 @@ public partial class _Registry
 		return result;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool WriteW(string KeyName, int Value)
 	{
 		bool result;
@@ -344,7 +327,6 @@ public partial class _Registry
 		return result;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool Write(string KeyName, string Value)
 	{
 		bool result;

@@ -34,7 +34,6 @@ public partial class _Registry {
 	public string[] ListFolders() {
 		RegistryKey rk = null;
 		string[] r = new string[] { };
-		Exception ex = null;
 		try {
 			if (this.userRoot == "HKEY_CURRENT_USER") {
 				rk = Registry.CurrentUser.OpenSubKey(this.subKey);
@@ -44,8 +43,7 @@ public partial class _Registry {
 			}
 		}
 		catch (Exception e) {
-			ex = e;
-			this.p_Log="Error in ListKeys"+ex.Message;
+			this.p_Log="Error in ListKeys"+e.Message;
 			return r;
 		}
 		if (rk != null) {
@@ -75,7 +73,6 @@ public partial class _Registry {
 	public string[] ListKeys() {
 		RegistryKey rk = null;
 		string[] r = new string[] { };
-		Exception ex = null;
 		try {
 			if (this.userRoot == "HKEY_CURRENT_USER") {
 				rk = Registry.CurrentUser.OpenSubKey(this.subKey);
@@ -91,8 +88,7 @@ public partial class _Registry {
 			}
 		}
 		catch (Exception e) {
-			ex = e;
-			this.p_Log="Error in ListKeys"+ex.Message;
+			this.p_Log="Error in ListKeys"+e.Message;
 			return r;
 		}
 		if (rk != null) {
@@ -113,8 +109,7 @@ public partial class _Registry {
 		
 	public byte[] ReadB( string value ) {
 		RegistryKey rk = null;
-		byte[] sValue2 = null;
-		Exception ex = null;
+		byte[] bytes = null;
 		try {
 			if (this.userRoot == "HKEY_CURRENT_USER") {
 				rk = Registry.CurrentUser.OpenSubKey(this.subKey);
@@ -128,22 +123,21 @@ public partial class _Registry {
 			else {
 				rk = Registry.ClassesRoot.OpenSubKey(this.subKey);
 			}
-			sValue2 = (byte[])rk.GetValue(value);
+			bytes = (byte[])rk.GetValue(value);
 		}
 		catch (Exception e) {
-			ex = e;
-			this.p_Log=ex.Message;
+			this.p_Log=e.Message;
 			return null;
 		}
 		finally {
 			if (rk != null) rk.Close();
 		}
-		if (sValue2 == null) {
+		if (bytes == null) {
 			this.p_Log="RegValue empty!";
 			return null;
 		}
 		else{
-			return sValue2;
+			return bytes;
 		}
 	}
 

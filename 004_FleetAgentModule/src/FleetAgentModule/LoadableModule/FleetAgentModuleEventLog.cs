@@ -96,7 +96,7 @@ namespace FleetAgentModule.LoadableModule
       {
       
          List<EventLogData> list = new List<EventLogData>();
-         DateTime utcNow = DateTime.Now;
+         DateTime now = DateTime.Now;
           
          using EventLog eventLog = new EventLog(logName);
          for (int i = eventLog.Entries.Count - 1; i >= 0; i--)
@@ -105,7 +105,7 @@ namespace FleetAgentModule.LoadableModule
             if (eve.EntryType == EventLogEntryType.Warning | eve.EntryType == EventLogEntryType.Error)
             {
                DateTime dt = eve.TimeGenerated;
-               TimeSpan diff = utcNow - dt;
+               TimeSpan diff = now - dt;
                if (diff.TotalDays > 7)
                {
                   break;

@@ -54,15 +54,10 @@ public static class Module1
         return sb.ToString();
     }
 
-    public static int parseIntOrDefault(string text, int @default)
+    public static int parseIntOrDefault(this string text, int @default)
     {
         int value;
         return int.TryParse(text, out value) ? value : @default;
-    }
-
-    public static int bk(this string text, int @default)
-    {
-        return parseIntOrDefault(text, @default);
     }
 
     /// <summary>

@@ -58,7 +58,7 @@ public partial class _GUIlog
         DateTime time = now == null ? DateTime.Now : (DateTime)now;
         _LogElement element = new _LogElement { text = text, consoleColor = color, Now = time, time = time.ToString("HH:mm:ss"), date = time.ToString("dd/MM/yyyy") };
         consoleLock.waitForRelease(100);
-        consoleM_queue.Add(element);
+        consoleQueue.Add(element);
         consoleLock.release();
     }
 }

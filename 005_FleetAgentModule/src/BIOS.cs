@@ -33,7 +33,7 @@ public class BIOS
         if (splitted.Length >= 2)
         {
             version = splitted[0];
-            condition = splitted[1].bk(0);
+            condition = splitted[1].parseIntOrDefault(0);
             return true;
         }
         else return false;

@@ -45,11 +45,11 @@ public class DriveArrayCache
         if (splitted.Length >= 6)
         {
             serialNumber = splitted[0];
-            battery = splitted[1].bk(0);
-            status = splitted[2].bk(0);
-            condition = splitted[3].bk(0);
-            backupPowerSource = splitted[4].bk(0);
-            errorCode = splitted[5].bk(0);
+            battery = splitted[1].parseIntOrDefault(0);
+            status = splitted[2].parseIntOrDefault(0);
+            condition = splitted[3].parseIntOrDefault(0);
+            backupPowerSource = splitted[4].parseIntOrDefault(0);
+            errorCode = splitted[5].parseIntOrDefault(0);
             return true;
         }
         else return false;        

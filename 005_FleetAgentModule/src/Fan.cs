@@ -38,9 +38,9 @@ public class Fan
         if (splitted.Length >= 4)
         {
             name = splitted[0];
-            presentValue = splitted[1].bk(0);
-            condition = splitted[2].bk(0);
-            location = splitted[3].bk(0);
+            presentValue = splitted[1].parseIntOrDefault(0);
+            condition = splitted[2].parseIntOrDefault(0);
+            location = splitted[3].parseIntOrDefault(0);
             return true;
         }
         else return false;        

@@ -52,14 +52,14 @@ public class Harddisk
         {
             description = splitted[0];
             deviceID = splitted[1];
-            driveRotationalSpeed = splitted[2].bk(0);
+            driveRotationalSpeed = splitted[2].parseIntOrDefault(0);
             elementName = splitted[3];
-            operationalStatus = splitted[4].bk(0);
-            totalPowerOnHours = splitted[5].bk(0);
+            operationalStatus = splitted[4].parseIntOrDefault(0);
+            totalPowerOnHours = splitted[5].parseIntOrDefault(0);
             serial = splitted[6];
-			driveType = splitted[7].bk(0);
+			driveType = splitted[7].parseIntOrDefault(0);
 			model =splitted[8];
-			physicalSize = splitted[9].bk(0);
+			physicalSize = splitted[9].parseIntOrDefault(0);
             return true;
         }
         else return false;        

@@ -45,9 +45,9 @@ public class ILO
 
         if (splitted.Length >= 5)
         {
-            name = splitted[0].bk(0);
-            status = splitted[1].bk(0);
-            licenseActive = splitted[2].bk(0);
+            name = splitted[0].parseIntOrDefault(0);
+            status = splitted[1].parseIntOrDefault(0);
+            licenseActive = splitted[2].parseIntOrDefault(0);
             romDate = splitted[3];
             romRevision = splitted[4];
             return (romRevision.Length != 0);

@@ -36,8 +36,8 @@ public class MemoryController
         if (splitted.Length >= 3)
         {
             name = splitted[0];
-            condition = splitted[1].bk(0);
-            status = splitted[2].bk(0);
+            condition = splitted[1].parseIntOrDefault(0);
+            status = splitted[2].parseIntOrDefault(0);
 
             return true;
         }

@@ -41,12 +41,12 @@ public class MemoryModule
 
         if (splitted.Length >= 6)
         {
-            operationalStatus = splitted[0].bk(0);
-            condition = splitted[1].bk(0);
+            operationalStatus = splitted[0].parseIntOrDefault(0);
+            condition = splitted[1].parseIntOrDefault(0);
             location = splitted[2];
             partNumber = splitted[3];
             manufacturer = splitted[4];
-            type = splitted[5].bk(0);
+            type = splitted[5].parseIntOrDefault(0);
 
             return true;
         }

@@ -46,10 +46,10 @@ public class PowerSupply
         if (splitted.Length >= 7)
         {
             name = splitted[0];
-            bay = splitted[1].bk(0);
-            present = splitted[2].bk(0);
-            condition = splitted[3].bk(0);
-            status = splitted[4].bk(0);
+            bay = splitted[1].parseIntOrDefault(0);
+            present = splitted[2].parseIntOrDefault(0);
+            condition = splitted[3].parseIntOrDefault(0);
+            status = splitted[4].parseIntOrDefault(0);
             model = splitted[5];
             serialNumber = splitted[6];
             return true;

@@ -70,17 +70,17 @@ public class RaidController
             deviceID = splitted[0];
             elementName = splitted[1];
             osName = splitted[2];
-            operationalStatus = splitted[3].bk(0);
+            operationalStatus = splitted[3].parseIntOrDefault(0);
             model = splitted[4];
             firmware = splitted[5];
             serialNumber = splitted[6];
-            condition = splitted[7].bk(0);
-            slot = splitted[8].bk(0);
-            faultTolerance = splitted[9].bk(0);
-            logicalDriveStatus = splitted[10].bk(0);
-            logicalDriveCondition = splitted[11].bk(0);
-            logicalDriveSize = splitted[12].bk(-1);
-            logicalDriveHDCount = splitted[13].bk(-1);
+            condition = splitted[7].parseIntOrDefault(0);
+            slot = splitted[8].parseIntOrDefault(0);
+            faultTolerance = splitted[9].parseIntOrDefault(0);
+            logicalDriveStatus = splitted[10].parseIntOrDefault(0);
+            logicalDriveCondition = splitted[11].parseIntOrDefault(0);
+            logicalDriveSize = splitted[12].parseIntOrDefault(-1);
+            logicalDriveHDCount = splitted[13].parseIntOrDefault(-1);
             return true;
         }
         else return false;        

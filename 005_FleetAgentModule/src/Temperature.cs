@@ -41,10 +41,10 @@ public class Temperature
         if (splitted.Length >= 5)
         {
             name = splitted[0];
-            currentTemperature = splitted[1].bk(0);
-            condition = splitted[2].bk(0);
-            threshhold = splitted[3].bk(0);
-            location = splitted[4].bk(0);
+            currentTemperature = splitted[1].parseIntOrDefault(0);
+            condition = splitted[2].parseIntOrDefault(0);
+            threshhold = splitted[3].parseIntOrDefault(0);
+            location = splitted[4].parseIntOrDefault(0);
             return true;
         }
         else return false;        

@@ -75,7 +75,7 @@ public class _WMI
 	public bool query(string root, string query, string[] Properties, ref string[] result, bool verbose)
 	{
 		ManagementObjectSearcher searcher = null;
-		bool flag = true;
+		bool success = true;
 		result = new string[0];
 
 		try
@@ -148,16 +148,16 @@ public class _WMI
 
 
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			p_lasterror = exception1.Message;
-			flag = false;
+			p_lasterror = exception.Message;
+			success = false;
 		}
 		if (searcher != null)
 		{
 			searcher.Dispose();
 		}
-		return flag;
+		return success;
 	}
 
 
@@ -166,12 +166,12 @@ public class _WMI
 	/// </summary>
 	public string query(string query, string prop)
 	{
-		string[] resultArray1 = new string[] { "" };
+		string[] resultArray = new string[] { "" };
 
-		if ((this.query(defaultNamespace, query, new string[] { prop }, ref resultArray1, true)) && (resultArray1.Length >= 1))
+		if ((this.query(defaultNamespace, query, new string[] { prop }, ref resultArray, true)) && (resultArray.Length >= 1))
 		{
 			{
-				return resultArray1[0];
+				return resultArray[0];
 			}
 		}
 		return null;

@@ -29,9 +29,9 @@ public partial class _GUIlog : IDisposable
     protected static lock_class fileLock;
     protected static lock_class dumpLock;
 
-    protected Thread cosoleThread;
+    protected Thread consoleThread;
     protected static lock_class consoleLock;
-    protected List<_LogElement> consoleM_queue;
+    protected List<_LogElement> consoleQueue;
 
     protected bool rightClickLoaded = false;
 
@@ -96,7 +96,7 @@ public partial class _GUIlog : IDisposable
         dumpEnabled = false;
         dumpLock = new lock_class();
 
-        consoleM_queue = new List<_LogElement>();
+        consoleQueue = new List<_LogElement>();
         consoleLock = new lock_class();
 
         ConsolePrint = false;
@@ -304,9 +304,9 @@ public partial class _GUIlog : IDisposable
         stdOut = Console.OpenStandardOutput();
         TextEncoder = new System.Text.UTF8Encoding();
 
-        cosoleThread = new Thread(new ThreadStart(backgroundThreadConsoleLog));
-        cosoleThread.IsBackground = true;
-        cosoleThread.Start();
+        consoleThread = new Thread(new ThreadStart(backgroundThreadConsoleLog));
+        consoleThread.IsBackground = true;
+        consoleThread.Start();
     }
 
     public void DisableConsolePrint()
@@ -317,7 +317,7 @@ public partial class _GUIlog : IDisposable
             Thread.Sleep(1);
             consoleLock.waitForRelease(100);
 
-            foreach (_LogElement element in consoleM_queue)
+            foreach (_LogElement element in consoleQueue)
             {
                 Console.ForegroundColor = element.consoleColor;
                 byte[] info = TextEncoder.GetBytes(element.date + "::" + element.time + " " + element.text + "\n");
@@ -1192,9 +1192,9 @@ public partial class _GUIlog : IDisposable
     {
         if (dump != null)
         {
-            _LogElement eleemnt = new _LogElement { Now = now, text = textmessage, color = foreground, backcolor = background, time = timeStr, date = datoStr };
+            _LogElement element = new _LogElement { Now = now, text = textmessage, color = foreground, backcolor = background, time = timeStr, date = datoStr };
             dumpLock.waitForRelease();
-            dump.Add(eleemnt);
+            dump.Add(element);
             dumpLock.release();
         }
     }
@@ -1207,14 +1207,14 @@ public partial class _GUIlog : IDisposable
             {
                 consoleLock.waitForRelease();
 
-                if (consoleM_queue.Count == 0)
+                if (consoleQueue.Count == 0)
                 {
                     consoleLock.release();
                     Thread.Sleep(1);
                     continue;
                 }
-                _LogElement element = consoleM_queue[0];
-                consoleM_queue.Remove(element);
+                _LogElement element = consoleQueue[0];
+                consoleQueue.Remove(element);
                 Console.ForegroundColor = element.consoleColor;
                 byte[] info = TextEncoder.GetBytes(element.date + "::" + element.time + " " + element.text + "\n");
                 stdOut.Write(info, 0, info.Length);
@@ -1345,7 +1345,6 @@ public partial class _GUIlog : IDisposable
         GC.SuppressFinalize(this);
     }
 
-    #region moved from the AppVersions copy
     private void Disposed()
     {
         single = null;
@@ -1465,5 +1464,4 @@ public partial class _GUIlog : IDisposable
     {
         return writeToListView(element.text, element.color, element.backcolor, element.forward2irc, element.logType, element.Now);
     }
-    #endregion
 }

@@ -166,7 +166,7 @@ namespace FleetAgentModule
             if (length >= 2)
             {
                 currentHash = oldHashArray[0];
-                counter = oldHashArray[1].bk(0);
+                counter = oldHashArray[1].parseIntOrDefault(0);
             }
 
             bool hashEqual = currentHash.Equals(newHash);

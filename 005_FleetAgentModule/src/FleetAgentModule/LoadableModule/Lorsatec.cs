@@ -342,7 +342,7 @@ namespace FleetAgentModule.LoadableModule
 
 		private void validateRaid(List<Harddisk> hds)
 		{
-			if (raidController != null && raidController.faultTolerance == 3)
+			if (raidController != null && raidController.faultTolerance == (int)RaidController.FaultToleranceEnum.Mirroring)
 			{
 				int diskSize = (hds[0]).physicalSize;
 				int tolerance = (int)((double)diskSize * 0.05);
@@ -353,14 +353,14 @@ namespace FleetAgentModule.LoadableModule
 				else if (Math.Abs((diskSize << 1) - raidController.logicalDriveSize) < tolerance)
 				{
 					log("validateRaid Raid10 detected.");
-                    raidController.faultTolerance = 12;
+                    raidController.faultTolerance = (int)RaidController.FaultToleranceEnum.Raid10;
 
 				}
 				else
 				{
                     log("validateRaid Defaulting to raid10");
 					// trust SNMP, ignore any reservation bytes and just assume raid10
-					raidController.faultTolerance = 12;
+					raidController.faultTolerance = (int)RaidController.FaultToleranceEnum.Raid10;
 				}
 			}
 		}

@@ -12,7 +12,7 @@ class Win32Console
         Module1.AttachConsole(uint.MaxValue);
     }
 
-    public unsafe void newConsole()
+    public void newConsole()
     {
 
         Module1.AllocConsole();

@@ -30,9 +30,7 @@ public class NetworkInterfaceData
 
 	public override string ToString()
 	{
-		const string del = "|";
-
-		const String delimiter = del;
+		const String delimiter = "|";
 
 		return IP + delimiter + networkMask + delimiter + gateway + delimiter +
 				getDNSString() + delimiter + MAC + delimiter + speed + delimiter +
@@ -42,9 +40,7 @@ public class NetworkInterfaceData
 
 	public String ToStringCRC()
 	{
-		const string del = "|";
-
-		const String delimiter = del;
+		const String delimiter = "|";
 
 		return IP + delimiter + networkMask + delimiter + gateway + delimiter +
 				getDNSString() + delimiter + MAC + delimiter + speed + delimiter +

@@ -1,12 +1,6 @@
 using System;
 using System.Text;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
-using System;
-using System.IO;
-using System;
-using System.Text;
 using System.Runtime.InteropServices;
 
 
@@ -49,10 +43,9 @@ class Win32Console
 		Microsoft.Win32.SafeHandles.SafeFileHandle safeHandle = new Microsoft.Win32.SafeHandles.SafeFileHandle(stdHandle, true);
 		FileStream fileStream = new FileStream(safeHandle, FileAccess.Write);
 		Encoding encoding = Encoding.GetEncoding(437); //437 950
-		StreamWriter standardOutput = new StreamWriter(fileStream, encoding);
-		this.standardOutput = standardOutput;
+		standardOutput = new StreamWriter(fileStream, encoding);
 		standardOutput.AutoFlush = true;
-		Console.SetOut(this.standardOutput);
+		Console.SetOut(standardOutput);
 		Console.Title = "New Console";
 	}
 }

@@ -54,7 +54,7 @@ namespace FleetAgentModule
 
 				String localStringData = hashBuilder.ToString();
 
-				String newDataHash = StrUtilsCPy.ToHexString(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(localStringData)));
+				String newDataHash = StrUtils.ToHexString(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(localStringData)));
 
 				executionResult = ExecutionResult.NO_NEW_DATA;
 
@@ -84,23 +84,23 @@ namespace FleetAgentModule
 			private List<NetworkInterfaceData> getNetworkInterfaceData()
 			{
 				List<NetworkInterfaceData> list = new List<NetworkInterfaceData>();
-				NetworkInterfaceData data;
+				NetworkInterfaceData interfaceData;
 				foreach (NetworkInterface i in NetworkInterface.GetAllNetworkInterfaces())
 				{
-					data = new NetworkInterfaceData();
+					interfaceData = new NetworkInterfaceData();
 					if (i.NetworkInterfaceType != NetworkInterfaceType.Loopback && i.OperationalStatus == OperationalStatus.Up)
 					{
-						data.MAC = i.GetPhysicalAddress().ToString();
-						data.speed = StrUtilsCPy.FormatSpeed(i.Speed);
-						data.Description = i.Description;
-						data.Name = i.Name;
+						interfaceData.MAC = i.GetPhysicalAddress().ToString();
+						interfaceData.speed = StrUtils.FormatSpeed(i.Speed);
+						interfaceData.Description = i.Description;
+						interfaceData.Name = i.Name;
 
 						foreach (UnicastIPAddressInformation addr in i.GetIPProperties().UnicastAddresses)
 						{
 							if (addr.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
 							{
-								data.IP = addr.Address.ToString();
-								data.networkMask = addr.IPv4Mask.ToString();
+								interfaceData.IP = addr.Address.ToString();
+								interfaceData.networkMask = addr.IPv4Mask.ToString();
 							}
 						}
 
@@ -111,7 +111,7 @@ namespace FleetAgentModule
 							{
 								if (dns.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
 								{
-									data.DNS.Add(dns.ToString());
+									interfaceData.DNS.Add(dns.ToString());
 								}
 							}
 						}
@@ -120,17 +120,17 @@ namespace FleetAgentModule
 						{
 							if (gw.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
 							{
-								data.gateway = gw.Address.ToString();
+								interfaceData.gateway = gw.Address.ToString();
 							}
 						}
 
 						// only add if the intervace has an IP (for v4)
-						if (!String.IsNullOrEmpty(data.IP))
+						if (!String.IsNullOrEmpty(interfaceData.IP))
 						{
-							data.BSent = StrUtilsCPy.FormatByteCount(i.GetIPv4Statistics().BytesSent);
-							data.BReceived = StrUtilsCPy.FormatByteCount(i.GetIPv4Statistics().BytesReceived);
+							interfaceData.BSent = StrUtils.FormatByteCount(i.GetIPv4Statistics().BytesSent);
+							interfaceData.BReceived = StrUtils.FormatByteCount(i.GetIPv4Statistics().BytesReceived);
 
-							list.Add(data);
+							list.Add(interfaceData);
 						}
 					}
 				}

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-public static class StrUtilsCPy
+public static class StrUtils
 {
     public static string ToHexString(byte[] bytes)
     {

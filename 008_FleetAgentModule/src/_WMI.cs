@@ -34,10 +34,10 @@ public class _WMI
         {
             searcher = new ManagementObjectSearcher(root, query);
             using ManagementObjectCollection objects = searcher.Get();
-            foreach (ManagementObject m_loopVariable in objects)
-            using (m_loopVariable)
+            foreach (ManagementObject item in objects)
+            using (item)
             {
-                m = m_loopVariable;
+                m = item;
                 if (m.ToString().Length > 0)
                 {
                     foreach (string prop in Properties)
@@ -104,9 +104,9 @@ public class _WMI
         finally
         {
             if (m != null)
-                ((IDisposable)m).Dispose();
+                m.Dispose();
             if (searcher != null)
-                ((IDisposable)searcher).Dispose();
+                searcher.Dispose();
         }
 
         return retValue;
@@ -127,7 +127,7 @@ public class _WMI
         if (a == b)
             return true;
 
-        if ((object)a != null && (object)b != null)
+        if (a != null && b != null)
         {
             return (a.IsSubclassOf(b) || b.IsSubclassOf(a) || a.BaseType == b.BaseType && a.BaseType != null && a.BaseType != typeof(object));
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Xml.Schema;
 using System.Security.Cryptography;
 
 namespace FleetAgentModule.LoadableModule
@@ -73,13 +72,13 @@ namespace FleetAgentModule.LoadableModule
             }
 
             //get filepath for NOAD version
-            bool foundVersion2 = false;
+            bool foundNoadVersion = false;
             string versionFile = System.IO.Path.Combine(noadPath, @"Version.txt");
             if (System.IO.File.Exists(versionFile))
             {
                 using System.IO.StreamReader version = new System.IO.StreamReader(versionFile);
                 versions.NOAD = version.ReadLine();
-                foundVersion2 = true;
+                foundNoadVersion = true;
             }
 
             //get filepath for mail version
@@ -93,7 +92,7 @@ namespace FleetAgentModule.LoadableModule
                 if (autosyncVersionInfo.FilePrivatePart > 0) { version += (char)(autosyncVersionInfo.FilePrivatePart + 96); }
 
                 versions.mail = version;
-            } else if(foundVersion2 == false) {
+            } else if(foundNoadVersion == false) {
                 if (logging != null) { logging(metadata + " unable to find versions."); }
                 return null;
             }

@@ -73,7 +73,7 @@ namespace FleetAgentModule
         }
         protected bool checkIfDataChanged(string newHash, int hysteresis)
         {
-            int num = 0;
+            int counter = 0;
             string value = this.moduleReg.Read(this.dataHashKey);
             if (string.IsNullOrEmpty(value))
             {
@@ -81,31 +81,31 @@ namespace FleetAgentModule
             }
             string[] array = value.Split(new char[] { '|' });
             int count = array.Length;
-            string text;
+            string oldHash;
             if (count != 1)
             {
                 if (count < 2)
                 {
                     return true;
                 }
-                text = array[0];
-                num = Module1.parseIntOrDefault(array[1], 0);
+                oldHash = array[0];
+                counter = Module1.parseIntOrDefault(array[1], 0);
             }
             else
             {
-                text = array[0];
-                num = 0;
+                oldHash = array[0];
+                counter = 0;
             }
-            if (text.Equals(newHash))
+            if (oldHash.Equals(newHash))
             {
                 return false;
             }
-            if (num >= hysteresis)
+            if (counter >= hysteresis)
             {
-                this.log("Hysteresis counter maxed: " + num);
+                this.log("Hysteresis counter maxed: " + counter);
                 return true;
             }
-            this.writeHashToRegistry(text, num + 1);
+            this.writeHashToRegistry(oldHash, counter + 1);
             return false;
         }
         protected bool checkIfDataChanged(string newHash)
@@ -141,8 +141,7 @@ public class USBDevice
         {
                 '|'
         });
-        bool flag = array.Length >= 5;
-        if (flag)
+        if (array.Length >= 5)
         {
             this.id = array[0];
             this.name = array[1];
@@ -165,37 +164,33 @@ namespace FleetAgentModule.LoadableModule
 
         public override ExecutionResult run(bool force)
         {
-            bool flag = this.logging != null;
-            if (flag)
+            if (this.logging != null)
             {
                 this.logging(this.metadata + " started.");
             }
             moduleReg.subKey = "SOFTWARE\\Elvizo\\PatchReporter";
             bool disableUSBTrigger = moduleReg.ReadW("disableUSBTrigger",0) > 0;
             moduleReg.reset();
-            StringBuilder stringBuilder2 = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             
-            foreach (USBDevice current2 in getUSBDevices())
+            foreach (USBDevice device in getUSBDevices())
             {
-                stringBuilder2.AppendLine("USB="+current2.ToString());
+                builder.AppendLine("USB="+device.ToString());
             }
-            this.data = stringBuilder2.ToString();
+            this.data = builder.ToString();
             string newHash = Module1.hashToString(new SHA256Managed().ComputeHash(Encoding.ASCII.GetBytes(this.data)));
             this.executionResult = ExecutionResult.NO_NEW_DATA;
-            bool flag3 = force || this.checkIfDataChanged(newHash, 2);
-            if (flag3)
+            if (force || this.checkIfDataChanged(newHash, 2))
             {
                 if(!disableUSBTrigger)
                     this.triggerMail = true;
-                bool flag4 = this.writeHashToRegistry(newHash, 0);
-                if (flag4)
+                if (this.writeHashToRegistry(newHash, 0))
                 {
                     this.executionResult = ExecutionResult.SUCCESS;
                 }
                 else
                 {
-                    bool flag5 = this.logging != null;
-                    if (flag5)
+                    if (this.logging != null)
                     {
                         this.logging(this.metadata.name + ", Failed to save hash to registry: " + this.moduleReg.Log);
                     }
@@ -226,13 +221,13 @@ namespace FleetAgentModule.LoadableModule
                     devices.Add(item.id, item);
                 }
             }
-            List<USBDevice> @return = new List<USBDevice>();
+            List<USBDevice> usbDevices = new List<USBDevice>();
 
-            string[] properties2 = { "Dependent" };
-            string[] array2=null;
-            if (wmi.query(wmi.defaultNamespace, "SELECT * FROM Win32_USBControllerDevice", properties2, ref array2, true))
+            string[] dependentProperties = { "Dependent" };
+            string[] dependents=null;
+            if (wmi.query(wmi.defaultNamespace, "SELECT * FROM Win32_USBControllerDevice", dependentProperties, ref dependents, true))
             {
-                foreach (var raw in array2)
+                foreach (var raw in dependents)
                 {
                     var start = raw.IndexOf('"');
                     var end=raw.LastIndexOf('"');
@@ -241,13 +236,13 @@ namespace FleetAgentModule.LoadableModule
                     {
                         if (devices.ContainsKey(id))
                         {
-                            @return.Add(devices[id]);
+                            usbDevices.Add(devices[id]);
                         }
                     }
                 }
             }
 
-            return @return;
+            return usbDevices;
         }
         private string getIDFromDependent(string dependent)
         {

@@ -36,29 +36,29 @@ public class WmiHelper
         {
                 string returnValue = null;
                 ManagementObjectSearcher searcher = null;
-                ManagementObject server = null;
+                ManagementObject obj = null;
                 List<string> list = new List<string>();
                 bool success = true;
                 try
                 {
                         searcher = new ManagementObjectSearcher(root, query);
-                        using ManagementObjectCollection servers = searcher.Get();
-                        foreach (ManagementObject server_loopVariable in servers)
-                        using (server_loopVariable)
+                        using ManagementObjectCollection objects = searcher.Get();
+                        foreach (ManagementObject item in objects)
+                        using (item)
                         {
-                                server = server_loopVariable;
-                                if (server.ToString().Length == 0) { continue; }
+                                obj = item;
+                                if (obj.ToString().Length == 0) { continue; }
                                 Array.ForEach(Properties, delegate (string prop)
                                 {
                                         returnValue = null;
                                         try
                                         {
-                                                if (server[prop] != null)
+                                                if (obj[prop] != null)
                                                 {
-                                                        if (server[prop].GetType().IsArray)
+                                                        if (obj[prop].GetType().IsArray)
                                                         {
                                                                 returnValue = "";
-                                                                ushort[] ushortArray = server[prop] as ushort[];
+                                                                ushort[] ushortArray = obj[prop] as ushort[];
                                                                 if (ushortArray != null)
                                                                 {
                                                                         if (ushortArray.Length > 0)
@@ -71,7 +71,7 @@ public class WmiHelper
                                                                         }
                                                                         return;
                                                                 }
-                                                                string[] stringArray = ((Array)server[prop]).Cast<object>().Select(Convert.ToString).ToArray();
+                                                                string[] stringArray = ((Array)obj[prop]).Cast<object>().Select(Convert.ToString).ToArray();
                                                                 if (stringArray != null && stringArray.Length > 0)
                                                                 {
                                                                         for (int i = 0; i < stringArray.Length; i++)
@@ -82,7 +82,7 @@ public class WmiHelper
                                                                 }
                                                                 return;
                                                         }
-                                                        returnValue = server[prop].ToString();
+                                                        returnValue = obj[prop].ToString();
                                                 }
                                         }
                                         catch (Exception ex)

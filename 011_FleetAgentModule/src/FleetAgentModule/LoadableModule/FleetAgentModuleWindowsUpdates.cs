@@ -40,9 +40,9 @@ namespace FleetAgentModule.LoadableModule
 
                         StringBuilder sb = new StringBuilder();
                         StringBuilder hashSB = new StringBuilder();
-                        foreach (WindowsUpdate update2 in updates)
+                        foreach (WindowsUpdate windowsUpdate in updates)
                         {
-                                update = update2.ToString();
+                                update = windowsUpdate.ToString();
                                 sb.Append("Update=").AppendLine(update);
                                 if (!update.Contains("Definition Update for Windows Defender Antivirus") && !update.Contains("Definition Update for Microsoft Endpoint Protection"))
                                 {
@@ -116,7 +116,6 @@ namespace FleetAgentModule.LoadableModule
                         WindowsHotFix fix;
                         string[] props = new string[] { "Description", "HotFixID", "InstalledOn" };
                         WmiHelper wmiQuery = new WmiHelper();
-                        int b;
                         List<WindowsHotFix> fixList = new List<WindowsHotFix>();
                         string query = "SELECT * FROM Win32_QuickFixEngineering";
                         if (wmiQuery.query(wmiQuery.defaultNamespace, query, props, ref result, true))
@@ -125,9 +124,8 @@ namespace FleetAgentModule.LoadableModule
                                 {
                                         fix = new WindowsHotFix();
                                         fix.Description = result[i];
-                                        b = i + 1 + 1;
-                                        fix.HotFixID = result[b - 1];
-                                        fix.InstalledOn = result[b];
+                                        fix.HotFixID = result[i + 1];
+                                        fix.InstalledOn = result[i + 2];
                                         fixList.Add(fix);
                                 }
                         }

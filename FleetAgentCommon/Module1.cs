@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -66,39 +65,5 @@ public static class Module1
     public static void setFileCompression(string file)
     {
         System.Diagnostics.Process.Start("compact", "/c \"" + file + "\"")?.Dispose();
-    }
-
-    public static bool ns(string file)
-    {
-        return File.Exists(file);
-    }
-
-    public static long oq(string file)
-    {
-        return new FileInfo(file).Length;
-    }
-
-    /// <summary>
-    /// text without its last -length characters
-    /// </summary>
-    public static string mn(string text, int length)
-    {
-        return text.Substring(0, text.Length + length);
-    }
-
-    /// <summary>
-    /// the first length characters
-    /// </summary>
-    public static string mp(string text, int length)
-    {
-        return text.Substring(0, length);
-    }
-
-    /// <summary>
-    /// text without its first -length characters
-    /// </summary>
-    public static string mo(string text, int length)
-    {
-        return text.Substring(-length);
     }
 }

@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using System.IO;
 
 public class ID
@@ -20,7 +19,6 @@ public class ID
     {
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool Save()
     {
         bool ok = true;
@@ -43,7 +41,6 @@ public class ID
         return ok;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool Load()
     {
         if (File.Exists(file))

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 public class PluginVersion
 {
@@ -35,25 +34,22 @@ public class PluginVersion
     }
 
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool addFile(string file)
     {
         version.getFileVersion(file);
         this.file = file;
         string fileName = System.IO.Path.GetFileName(file);
         this.compareName = fileName;
-        this.compareName = Module1.mn(fileName, -4);
+        this.compareName = fileName.Substring(0, fileName.Length - 4);
         if (this.version.isNull)
         {
-            FileInfo lessonPlan = new FileInfo(file);
-            this.size = lessonPlan.Length;
-            DateTime a = lessonPlan.LastWriteTime;
-            this.date = (ValueType)a;
+            FileInfo fileInfo = new FileInfo(file);
+            this.size = fileInfo.Length;
+            this.date = fileInfo.LastWriteTime;
         }
         return true;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool addSkyFile(string file)
     {
         if (!this.isValidFile(file))
@@ -62,12 +58,11 @@ public class PluginVersion
         }
         this.isSkyFile = true;
         this.url = file;
-        bool flag = this.addFile(file);
+        bool added = this.addFile(file);
         this.file = "";
-        return flag;
+        return added;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool addWeb(string line)
     {
         string[] array = line.Split(new char[]
@@ -97,7 +92,6 @@ public class PluginVersion
     }
 
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool addXcloudFile(UpdateFile uFile)
     {
         if (uFile == null)
@@ -116,7 +110,7 @@ public class PluginVersion
         {
             return false;
         }
-        this.compareName = Module1.mn(uFile.fileName, -4);
+        this.compareName = uFile.fileName.Substring(0, uFile.fileName.Length - 4);
         this.version = uFile.version;
         this.uFile = uFile;
         return true;
@@ -127,7 +121,6 @@ public class PluginVersion
         return "Plugin=" + this.compareName + "|" + this.version;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     protected bool isValidFile(string file)
     {
         file = file.ToLower();

@@ -52,6 +52,6 @@ public class SMTPcredentials
 			return "";
 		}
 
-		return enc.StrTxtToEvil(password);
+		return enc.StrTxtToEncrypted(password);
 	}
 }

@@ -36,7 +36,7 @@ public class Sftp_class
 		authConfigured = false;
 	}
 
-	public static Sftp_class getInstanse()
+	public static Sftp_class getInstance()
 	{
 		if (single == null) {
 			single = new Sftp_class();

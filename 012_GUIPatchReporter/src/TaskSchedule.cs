@@ -10,7 +10,7 @@ class TaskSchedule
 
     protected TaskDefinition taskDefinition;
 
-    protected Microsoft.Win32.TaskScheduler.Task task1;
+    protected Microsoft.Win32.TaskScheduler.Task registeredTask;
 
     public string taskName;
 
@@ -50,8 +50,7 @@ class TaskSchedule
         Version highestSupportedVersion = this.taskService.HighestSupportedVersion;
         this.log.write("TaskScheduler ver: " + highestSupportedVersion);
         this.taskSchedulerVersion2 = true;
-        bool flag = highestSupportedVersion.Minor == 1;
-        if (flag)
+        if (highestSupportedVersion.Minor == 1)
         {
             this.taskSchedulerVersion2 = false;
         }
@@ -104,20 +103,17 @@ class TaskSchedule
         try
         {
             string text = this.password;
-            bool flag = text != null && text.Length == 0;
-            if (flag)
+            if (text != null && text.Length == 0)
             {
                 this.password = null;
             }
-            bool flag2 = this.taskSchedulerVersion2;
-            if (flag2)
+            if (this.taskSchedulerVersion2)
             {
                 this.taskDefinition.Triggers.Add(trigger);
                 this.taskDefinition.Actions.Add(action);
                 this.taskDefinition.Settings.Priority = ProcessPriorityClass.Normal;
-                bool flag3 = this.runAsInteractive;
                 TaskLogonType taskLogonType;
-                if (flag3)
+                if (this.runAsInteractive)
                 {
                     this.user = "Users";
                     this.password = null;
@@ -127,13 +123,12 @@ class TaskSchedule
                 {
                     taskLogonType = TaskLogonType.Password;
                 }
-                this.task1 = this.taskService.RootFolder.RegisterTaskDefinition(this.taskName, this.taskDefinition, TaskCreation.CreateOrUpdate, this.user, this.password, taskLogonType, null);
+                this.registeredTask = this.taskService.RootFolder.RegisterTaskDefinition(this.taskName, this.taskDefinition, TaskCreation.CreateOrUpdate, this.user, this.password, taskLogonType, null);
             }
             else
             {
-                bool flag4 = this.runAsInteractive;
                 TaskLogonType taskLogonType2;
-                if (flag4)
+                if (this.runAsInteractive)
                 {
                     this.user = "Users";
                     this.password = null;
@@ -143,32 +138,32 @@ class TaskSchedule
                 {
                     taskLogonType2 = TaskLogonType.InteractiveTokenOrPassword;
                 }
-                this.task1 = this.taskService.AddTask(this.taskName, trigger, action, this.user, this.password, TaskLogonType.InteractiveTokenOrPassword, this.description);
+                this.registeredTask = this.taskService.AddTask(this.taskName, trigger, action, this.user, this.password, TaskLogonType.InteractiveTokenOrPassword, this.description);
             }
             result = true;
         }
         catch (COMException ex)
         {
-            string text2 = "ERROR: TaskSchedule COMException: " + ex.ToString();
-            this.log.write(text2, LogType.Error);
+            string message = "ERROR: TaskSchedule COMException: " + ex.ToString();
+            this.log.write(message, LogType.Error);
             result = false;
         }
-        catch (NotV2SupportedException ex2)
+        catch (NotV2SupportedException ex)
         {
-            string text3 = "ERROR: TaskSchedule NotV2 exception: " + ex2.ToString();
-            this.log.write(text3, LogType.Error);
+            string message = "ERROR: TaskSchedule NotV2 exception: " + ex.ToString();
+            this.log.write(message, LogType.Error);
             result = false;
         }
-        catch (NotV1SupportedException ex3)
+        catch (NotV1SupportedException ex)
         {
-            string text4 = "ERROR: TaskSchedule NotV1 exception: " + ex3.ToString();
-            this.log.write(text4, LogType.Error);
+            string message = "ERROR: TaskSchedule NotV1 exception: " + ex.ToString();
+            this.log.write(message, LogType.Error);
             result = false;
         }
-        catch (Exception ex4)
+        catch (Exception ex)
         {
-            string text5 = "ERROR: TaskSchedule Exception: " + ex4.ToString();
-            this.log.write(text5, LogType.Error);
+            string message = "ERROR: TaskSchedule Exception: " + ex.ToString();
+            this.log.write(message, LogType.Error);
             result = false;
         }
         return result;
@@ -176,17 +171,15 @@ class TaskSchedule
 
     protected Trigger getTrigger()
     {
-        bool flag = this.triggerBoot;
         Trigger result;
-        if (flag)
+        if (this.triggerBoot)
         {
             result = new BootTrigger();
         }
         else
         {
-            int num = this.triggerInterval;
-            bool flag2 = num > 0 && this.taskSchedulerVersion2;
-            if (flag2)
+            int interval = this.triggerInterval;
+            if (interval > 0 && this.taskSchedulerVersion2)
             {
                 TimeTrigger timeTrigger = new TimeTrigger();
                 timeTrigger.StartBoundary = DateTime.Now.AddMinutes(1.0);
@@ -195,8 +188,7 @@ class TaskSchedule
             }
             else
             {
-                bool flag3 = num > 0 && !this.taskSchedulerVersion2;
-                if (flag3)
+                if (interval > 0 && !this.taskSchedulerVersion2)
                 {
                     DailyTrigger dailyTrigger = new DailyTrigger(1);
                     dailyTrigger.StartBoundary = DateTime.Now.AddMinutes(1.0);

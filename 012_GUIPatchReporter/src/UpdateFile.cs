@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
-using System.Runtime.InteropServices;
 
 public class UpdateFile
 {
@@ -27,14 +26,13 @@ public class UpdateFile
         isComparedNewer = false;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool decodeZipFile(string fileName)
     {
 
 
 
         this.fileName = fileName;
-        size = Module1.oq(fileName);
+        size = new FileInfo(fileName).Length;
 
         fileName = System.IO.Path.GetFileName(fileName);
         string[] array = fileName.Split(new char[]
@@ -50,8 +48,7 @@ public class UpdateFile
 
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
-    public bool decodeMeta(string fileName, [MarshalAs(UnmanagedType.U1)] bool isCore)
+    public bool decodeMeta(string fileName, bool isCore)
     {
         metaFileName = fileName;
 
@@ -76,12 +73,12 @@ public class UpdateFile
             return false;
         }
 
-        string pName = Module1.mp(fileName, bezP);
+        string pName = fileName.Substring(0, bezP);
 
         this.fileName = pName;
         this.name = pName;
 
-        string a = Module1.mo(fileName, -(bezP + ((type.Length + bez.Length) + 1)));
+        string a = fileName.Substring(bezP + ((type.Length + bez.Length) + 1));
 
         version = new _Version(a);
 
@@ -99,11 +96,10 @@ public class UpdateFile
         return ret.ToString();
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool compare(UpdateFile otherFile)
     {
 
-        if (type.Equals(otherFile.type) && Module1.mn(fileName, -4).Equals(otherFile.name))
+        if (type.Equals(otherFile.type) && fileName.Substring(0, fileName.Length - 4).Equals(otherFile.name))
         {
 
             return true;

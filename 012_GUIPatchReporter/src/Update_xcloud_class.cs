@@ -25,7 +25,7 @@ public class Update_xcloud_class
     {
         log = _GUIlog.getInstance();
         config = Config_class.getInstance();
-        this.coreFolder = "/KeepUp Monitor/Monitor Vessels/setup/"; ;
+        this.coreFolder = "/KeepUp Monitor/Monitor Vessels/setup/";
         this.pluginFolder = "/KeepUp Monitor/Monitor Vessels/setup/plugins/";
         files = new List<UpdateFile>();
         crc = new _CRC32();
@@ -214,7 +214,7 @@ public class Update_xcloud_class
             return false;
         }
 
-        uFile.size = Module1.oq(uFile.fileName);
+        uFile.size = new System.IO.FileInfo(uFile.fileName).Length;
         string fileName = System.IO.Path.GetFileName(uFile.fileName);
         string meta = fileName + "." + uFile.type + "." + uFile.version + ".meta";
 
@@ -255,7 +255,7 @@ public class Update_xcloud_class
 
     public void setVesselBoxFolders()
     {
-        this.coreFolder = "/KeepUp Monitor/setup/"; ;
+        this.coreFolder = "/KeepUp Monitor/setup/";
         this.pluginFolder = "/KeepUp Monitor/setup/plugins/";
     }
 

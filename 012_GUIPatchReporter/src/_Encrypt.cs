@@ -16,7 +16,7 @@ public class _Encrypt
         this.iv = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(key));
     }
 
-    public string StrTxtToEvil(string text)
+    public string StrTxtToEncrypted(string text)
     {
         using (Aes aes = Aes.Create())
         {
@@ -25,11 +25,11 @@ public class _Encrypt
         }
     }
 
-    public string StrEvilToTxt(string evil)
+    public string StrEncryptedToTxt(string encrypted)
     {
         using (Aes aes = Aes.Create())
         {
-            byte[] cipher = Convert.FromBase64String(evil);
+            byte[] cipher = Convert.FromBase64String(encrypted);
             return Encoding.UTF8.GetString(aes.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
         }
     }

@@ -22,11 +22,8 @@ using System.Net.Security;
 
 
 
-using CFileName;
-using LogByRDForm;
 using FileManagementLP;
 using utils;
-using mailLogger;
 using Chilkat;
 
 
@@ -506,12 +503,12 @@ public class _wbem_hp
                     return;
                 }
 
-                String[] __res = this.result;
+                String[] versionResult = this.result;
 
                 int[] Trigger = { 0 };
                 this.addTrigger(Trigger);
 
-                String version = __res[0];
+                String version = versionResult[0];
 
                 log.write("Raid Controller firmware version = " + version, Color.Blue);
 

@@ -16,7 +16,7 @@ class json_extractor {
 	public string getValue(string key) {
 		key = "\"" + key + "\":";
 		
-		for (int i = 0, loopTo = jsonLines.Length - 1; i <= loopTo; i++) {
+		for (int i = 0; i < jsonLines.Length; i++) {
 			string line = jsonLines[i];
 			
 			if (line.Contains(key)) return cleanLine(line);
@@ -30,7 +30,7 @@ class json_extractor {
 		
 		key = "\"" + key + "\":";
 		
-		for (int i = 0, loopTo = jsonLines.Length - 1; i <= loopTo; i++) {
+		for (int i = 0; i < jsonLines.Length; i++) {
 			string line = jsonLines[i];
 			
 			if (line.Contains(key)) values.Add(cleanLine(line));

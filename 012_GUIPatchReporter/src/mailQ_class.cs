@@ -27,11 +27,8 @@ using System.Net.Security;
 
 using System.IO;
 
-using CFileName;
-using LogByRDForm;
 using FileManagementLP;
 using utils;
-using mailLogger;
 using Chilkat;
 
 public class mailQ_class

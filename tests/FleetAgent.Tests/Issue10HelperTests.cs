@@ -105,7 +105,7 @@ public class Issue10HelperTests
         Assert.Equal("", new SMTPcredentials().getCryptPass());
         string crypt = creds.getCryptPass();
         Assert.NotEqual("s3cret!", crypt);
-        Assert.Equal("s3cret!", new _Encrypt("ENCRYPTION_KEY_PLACEHOLDER").StrEvilToTxt(crypt));
+        Assert.Equal("s3cret!", new _Encrypt("ENCRYPTION_KEY_PLACEHOLDER").StrEncryptedToTxt(crypt));
         SMTPcredentials copy = new SMTPcredentials(creds);
         Assert.Equal(crypt, copy.getCryptPass());
         Assert.Equal(587, copy.port);

@@ -58,9 +58,9 @@ public class Issue7TransferTests : IClassFixture<SftpServer>
         Assert.False(sftp.fileExists("/upload/a.txt"));
         sftp.disconnect();
 
-        Sftp_class single = Sftp_class.getInstanse();
+        Sftp_class single = Sftp_class.getInstance();
         single.disconnect();
-        Sftp_class again = Sftp_class.getInstanse();
+        Sftp_class again = Sftp_class.getInstance();
         Assert.NotSame(single, again);
         again.setAuth(SftpServer.User, SftpServer.Password, "127.0.0.1", server.Port);
         Assert.True(again.connect());

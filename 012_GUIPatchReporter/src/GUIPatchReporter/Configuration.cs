@@ -61,7 +61,7 @@ namespace GUIPatchReporter
                 }
             }
         }
-        void sw()
+        void disposeComponents()
         {
             if (this.components != null)
             {
@@ -258,7 +258,7 @@ namespace GUIPatchReporter
             }
             this.exeFile = this.exeFile + @"GUI Patch Reporter.exe";
 
-            if (!Module1.ns(this.exeFile))
+            if (!System.IO.File.Exists(this.exeFile))
             {
                 log.write("WARNING: Task file missing: " + this.exeFile + ", Changing to current exe file", LogType.Error);
                 this.exeFile = System.Windows.Forms.Application.ExecutablePath;
@@ -317,11 +317,9 @@ namespace GUIPatchReporter
                 this.task.triggerInterval = minutes;
                 this.task.install();
 
-                TaskSchedule tasks = this.task;
-                bool taskSchedulerVersion = tasks.taskSchedulerVersion2;
-                if (taskSchedulerVersion)
+                if (this.task.taskSchedulerVersion2)
                 {
-                    tasks.arguments = "/updateonly";
+                    this.task.arguments = "/updateonly";
                     this.task.description = "Run Keepup Fleet Agent update self.";
                     this.task.taskName = "Fleet Agent Update";
                     this.task.runAsInteractive = true;
@@ -377,7 +375,7 @@ namespace GUIPatchReporter
             {
                 try
                 {
-                    sw();
+                    disposeComponents();
                 }
                 finally
                 {

@@ -111,8 +111,8 @@ namespace ipTools {
 			}
 		}
 		
-		protected void PingCompletedCallback(object __unnamed000, PingCompletedEventArgs e) {
-			((Ping)__unnamed000).Dispose();
+		protected void PingCompletedCallback(object sender, PingCompletedEventArgs e) {
+			((Ping)sender).Dispose();
 			if (e.UserState != call)
 				return;
 			if (e.Cancelled)

@@ -1,4 +1,0 @@
-// Namespaces the mail queue and the HP WBEM report import; what they hold is in this folder.
-namespace CFileName { }
-namespace LogByRDForm { }
-namespace mailLogger { }

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Win32;
 
 /// <summary>
-/// The members every _Registry copy calls and none holds.
+/// Reading the 64-bit view and deleting values, through the hive's base key.
 /// </summary>
 public partial class _Registry
 {

@@ -108,9 +108,9 @@ namespace FleetAgentModule.LoadableModule {
 				av.instanceGuid = result[i + 1];
 				av.pathToSignedProductExe = result[i + 2];
 				av.pathToSignedReportingExe = result[i + 3];
-				string act = result[i + 4];
-				uint test = Utilities.str2uint(act, 0);
-				av.productState = test;
+				string stateText = result[i + 4];
+				uint state = Utilities.str2uint(stateText, 0);
+				av.productState = state;
 				av.timestamp = result[i + 5];
 				antivirusPrograms.Add(av);
 			}

@@ -199,9 +199,9 @@ public partial class _Registry
         else { Key = Registry.ClassesRoot; }
 
         using Microsoft.Win32.RegistryKey opened = Key.OpenSubKey(location);
-        Boolean bret = opened == null ? false : true;
+        Boolean exists = opened == null ? false : true;
 
-        return bret;
+        return exists;
     }
 
     //Write Registry - Worker
